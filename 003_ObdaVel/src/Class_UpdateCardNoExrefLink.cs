@@ -1,0 +1,89 @@
+using System;
+using System.Data.OleDb;
+
+namespace ObdaVel
+{
+    /// <summary>
+    /// Inserts or updates the HIKFACE_CARDS row linking a face-reader XREF to a card number.
+    /// Update_Value selects the branch: "I" inserts and "U" updates. Any other value, including
+    /// null, does nothing.
+    /// </summary>
+    public class Class_UpdateCardNoExrefLink
+    {
+        /*****************************************************************************/
+        /************ Declarations ***************************************************/
+        private static OleDbConnection ConnectionAccess_User = new OleDbConnection();
+        /// <summary>
+        /// Each branch has its own static connection, so an open connection left behind by one
+        /// branch does not block the other branch.
+        /// </summary>
+        private static OleDbConnection ConnectionAccess_UserExist = new OleDbConnection();
+
+        private static bool Num_Exists = false;
+
+        /*****************************************************************************/
+        /************ Public Methods *************************************************/
+        public static void Update_CardtoXref()
+        {
+            /*******************************************************************/
+            string DataSource = @"c:\\Softwin3\\database\\card.mdb";
+            if (Class_References.Update_Value == "I")
+            {
+                System.Console.WriteLine("Gann nou HIKFACE_CARDS Insert");
+
+                ConnectionAccess_User.ConnectionString
+                    = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source="
+                    + DataSource
+                    + ";Persist Security Info=False";
+                ConnectionAccess_User.Open();
+
+                DateTime time = DateTime.Now;
+
+                // The date is built into the SQL text between # delimiters, so Jet has to parse
+                // the local DateTime format. Only XREF and CARDNUM are bound.
+                string SQLCmd = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(#" + DateTime.Now.ToString() + "#,?,?)";
+
+                using (OleDbCommand script = new OleDbCommand(SQLCmd, ConnectionAccess_User))
+                {
+                    // OLE DB binds "?" placeholders by position, not by name. These two parameters
+                    // must stay in the XREF then CARDNUM order.
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                    // The statement is a plain INSERT with no existence check, so calling it for
+                    // an XREF that already has a row adds another row.
+                    script.ExecuteNonQuery();
+                }
+
+                ConnectionAccess_User.Close();
+            }
+            /*******************************************************************/
+            if (Class_References.Update_Value == "U")
+            {
+                System.Console.WriteLine("Gaan nou HIKFACE_CARDS U pdate");
+
+                ConnectionAccess_UserExist.ConnectionString
+                    = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source="
+                    + DataSource
+                    + ";Persist Security Info=False";
+
+                ConnectionAccess_UserExist.Open();
+
+                string SQLCmd = "UPDATE HIKFACE_CARDS SET [DATE] = #" + DateTime.Now.ToString() + "#,CARDNUM = ? WHERE XREF = ?";
+
+                using (OleDbCommand script = new OleDbCommand(SQLCmd,ConnectionAccess_UserExist))
+                {
+                    // The order here is the reverse of the insert because CARDNUM comes before
+                    // XREF in the SET and WHERE text.
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                    // If no row has this XREF, the update changes nothing and raises no error.
+                    script.ExecuteNonQuery();
+                }
+
+                ConnectionAccess_UserExist.Close();
+            }
+        }
+    }
+    /*********************************************************************************/
+    /************* Close class UpdateCardNoExrefLink *********************************/
+}

@@ -1,0 +1,11 @@
+namespace FendaRio
+{
+    /// <summary>
+    /// Specifies the communication mode of an external link.
+    /// </summary>
+    public enum ExternalLinkCommsMode
+    {
+        Synchronous = 0,
+        Asynchronous = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace ValroZa
+{
+    public partial class App
+    {
+    }
+}
