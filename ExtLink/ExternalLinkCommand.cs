@@ -1,4 +1,4 @@
-namespace FendaRio
+namespace ExtLink
 {
     /// <summary>
     /// Specifies an external link command.

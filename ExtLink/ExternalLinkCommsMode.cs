@@ -1,4 +1,4 @@
-namespace FendaRio
+namespace ExtLink
 {
     /// <summary>
     /// Specifies the communication mode of an external link.

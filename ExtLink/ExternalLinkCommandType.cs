@@ -1,4 +1,4 @@
-namespace FendaRio
+namespace ExtLink
 {
     /// <summary>
     /// Specifies the type of external link command.

@@ -4,7 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-namespace FendaRio
+namespace ExtLink
 {
 	#region External link message queue class
 
@@ -309,6 +309,9 @@ namespace FendaRio
 
 	public class ExternalLinkSupport
 	{
+		internal const byte ASCII_STX = 0x02;	// start of a framed message
+		internal const byte ASCII_ETX = 0x03;	// end of a framed message
+
 		//=================================================================================
 		// GetExternalLinkCommandType (internal)
 		//

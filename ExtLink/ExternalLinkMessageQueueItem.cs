@@ -1,6 +1,6 @@
 using System;
 
-namespace FendaRio
+namespace ExtLink
 {
     /// <summary>
     /// Internal class to hold the message and the time it arrived

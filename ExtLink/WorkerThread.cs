@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace FendaRio
+namespace ExtLink
 {
 	/// <summary>
 	/// WorkerThread superclass 
