@@ -152,6 +152,7 @@ namespace ObdaVel
             stack_activity.Visibility = Visibility.Collapsed;
             this.Height -= 150;
 
+            Class_References.UpdateChk = Registry.CurrentUser.OpenSubKey(@"Software\SC_Modules\CALLAREL_HikFacial")?.GetValue("UpdateCheck")?.ToString() == "true";
             if (Class_References.UpdateChk)
             {
                 Check_Version();
@@ -465,7 +466,14 @@ namespace ObdaVel
                     Buffer.BlockCopy(buffer, MinusFromBuffer, newArray, 0, newArray.Length);
 
                     File.WriteAllBytes(photoFile, newArray);
-                    Save_Photo_User_InDB();
+                    if (Class_References.DBType == "SQL")
+                    {
+                        Save_PhotoInDBSQL();
+                    }
+                    else
+                    {
+                        Save_Photo_User_InDB();
+                    }
                     ReceiveNewPhoto(client);
                     Class_UpdateNewUser.Update_NewUser();
                     Class_References.Message_Activity = "T112|" + PhotoNo + "|";
@@ -2050,6 +2058,9 @@ namespace ObdaVel
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            ConnectTo_SW3ExLink();
+            Load_SW3FPDB_Access();
+            Get_LoginReaders();
 
         }
 

@@ -51,7 +51,7 @@ namespace ObdaVel
     private void btn_Yes_Message_Click(object sender, RoutedEventArgs e)
     {
       // Throws if no handler is subscribed, so whoever shows this dialog must subscribe first.
-      Evn_TriggerUpdate(this, EventArgs.Empty);
+      Evn_TriggerUpdate();
       Close();
     }
     // ---------------------------------------------

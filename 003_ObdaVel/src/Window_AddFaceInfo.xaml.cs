@@ -21,14 +21,12 @@ namespace ObdaVel
       cmb_BioType.Items.Add("HIKvision");
       cmb_BioType.Items.Add("HIDface");
 
-      // "HIKface" is compared here but the list item is "HIDface", so a stored "HIDface" type
-      // falls through to index 0.
       if (Class_References.NewReaderType == "HIKvision")
       {
         // The indexes follow the order the items are added above: 0 Other, 1 HIKvision, 2 HIDface.
         cmb_BioType.SelectedIndex = 1;
       }
-      else if (Class_References.NewReaderType == "HIKface")
+      else if (Class_References.NewReaderType == "HIDface")
       {
         cmb_BioType.SelectedIndex = 2;
       }
@@ -50,7 +48,7 @@ namespace ObdaVel
       // else to Other.
       Class_References.New_BioType = cmb_BioType.SelectedIndex;
       // Raised before Close so the handler still sees the values set above.
-      Event_TrigNewSave(this, EventArgs.Empty);
+      Event_TrigNewSave();
       Close();
     }
 
@@ -60,7 +58,7 @@ namespace ObdaVel
       // New_BioType is left as it was; only the IP and name are cleared.
       Class_References.New_IP = "";
       Class_References.New_BioName = "";
-      Event_TrigNewCancel(this, EventArgs.Empty);
+      Event_TrigNewCancel();
       Close();
     }
 
@@ -69,7 +67,7 @@ namespace ObdaVel
     {
       Class_References.New_IP = "";
       Class_References.New_BioName = "";
-      Event_TrigNewRemove(this, EventArgs.Empty);
+      Event_TrigNewRemove();
       Close();
     }
 

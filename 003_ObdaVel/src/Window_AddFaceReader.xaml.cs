@@ -199,7 +199,7 @@ namespace ObdaVel
 
     // Save MODIFIED list -------------------
     // ----------------------------------------------
-    private void LVapps_SaveList(object sender, EventArgs e)
+    private void LVapps_SaveList()
     {
       // Uses the index saved at selection time, not the current selection.
       int row_ID = Class_References.New_selectedListIndex;
@@ -249,7 +249,7 @@ namespace ObdaVel
 
     // Remove EXISTING list -------------------
     // ----------------------------------------------
-    private void LVapps_RemoveList(object sender, EventArgs e)
+    private void LVapps_RemoveList()
     {
       int row_ID = Class_References.New_selectedListIndex;
       var columns_int = Class_References.New_columnsCount;
@@ -275,7 +275,7 @@ namespace ObdaVel
 
     // Cancel EDITED list -------------------
     // ----------------------------------------------
-    private void LVapps_CancelList(object sender, EventArgs e)
+    private void LVapps_CancelList()
     {
       int row_ID = Class_References.New_selectedListIndex;
       var columns_int = Class_References.New_columnsCount;
