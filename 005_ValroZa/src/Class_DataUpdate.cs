@@ -6,7 +6,6 @@ using System;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Data.OleDb;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Data.SqlClient;
 using System.Data;
 using System.Windows.Media.TextFormatting;

@@ -4,8 +4,6 @@ using Microsoft.CSharp;
 using System.Windows;
 using Microsoft.Win32;
 using System.Data.SqlClient;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using System.Data.OleDb;
 using System.Data.Common;
 

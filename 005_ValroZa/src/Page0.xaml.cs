@@ -228,6 +228,7 @@ namespace ValroZa
                     Class_References.SQL_Login = txt_SQLLogin.Text;
                     Class_References.SQL_PW = txt_SQLPassword.Password;
                     Class_References.DB_SQLInstanceName = txt_TypeInfo.Text;
+                    Class_References.DB_Info_String = txt_TypeInfo.Text;
                     Class_References.DB_Type = "SQL";
 
                     Reg_Save.SetValue("DBType", "SQL");
@@ -276,6 +277,7 @@ namespace ValroZa
 
                     }
                     this.Cursor = Cursors.Arrow;
+                    Evn_Create_Shortcut(this, null);
                     Evn_Trigger_Page3(this, null); //Close page after Save Key and go to Page3
                 }
                 else
