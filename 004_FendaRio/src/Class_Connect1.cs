@@ -16,7 +16,6 @@ using ClientConnect;
 using System.Threading;
 using System.IO.Packaging;
 using System.Collections;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows.Markup;
 using Point = System.Drawing.Point;
 

@@ -1,5 +1,6 @@
 // Stand-in for HikVision's device SDK wrapper CHCNetSDK (HCNetSDK.dll), which cannot be had here.
-// No device is reached: a login gives a new session id and the other calls succeed.
+// No device is reached: a login gives a new session id and the other calls succeed, but for the two
+// that must read an answer from the device (GetDVRConfig, STDXMLConfig): they fail with an empty reply.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -16,6 +17,7 @@ public class CHCNetSDK
     public const uint MAJOR_EVENT = 0x5;
 
     static int lastSession = -1;
+    static int lastRemoteConfig = -1;
 
     public delegate void MSGCallBack(int lCommand, ref NET_DVR_ALARMER pAlarmer, IntPtr pAlarmInfo, uint dwBufLen, IntPtr pUser);
 
@@ -104,7 +106,64 @@ public class CHCNetSDK
         public uint dwMinorType;
     }
 
+    [StructLayout(LayoutKind.Sequential)]
+    public struct NET_DVR_XML_CONFIG_INPUT
+    {
+        public uint dwSize;
+        public IntPtr lpRequestUrl;
+        public uint dwRequestUrlLen;
+        public IntPtr lpInBuffer;
+        public uint dwInBufferSize;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct NET_DVR_XML_CONFIG_OUTPUT
+    {
+        public uint dwSize;
+        public IntPtr lpOutBuffer;
+        public uint dwOutBufferSize;
+        public IntPtr lpStatusBuffer;
+        public uint dwStatusSize;
+    }
+
+    [StructLayout(LayoutKind.Sequential)]
+    public struct NET_DVR_JPEGPARA
+    {
+        public ushort wPicSize;
+        public ushort wPicQuality;
+    }
+
     public static bool NET_DVR_Init() { return true; }
+
+    public static bool NET_DVR_SetLogToFile(int nLogLevel, string strLogDir, bool bAutoDel) { return true; }
+
+    public static bool NET_DVR_Logout_V30(int lUserID) { return true; }
+
+    public static bool NET_DVR_SetDVRConfig(int lUserID, uint dwCommand, int lChannel, IntPtr lpInBuffer, uint dwInBufferSize) { return true; }
+
+    public static bool NET_DVR_GetDVRConfig(int lUserID, uint dwCommand, int lChannel, IntPtr lpOutBuffer, uint dwOutBufferSize, ref uint lpBytesReturned)
+    {
+        lpBytesReturned = 0;
+        return false;
+    }
+
+    public static bool NET_DVR_STDXMLConfig(int lUserID, ref NET_DVR_XML_CONFIG_INPUT lpInputParam, ref NET_DVR_XML_CONFIG_OUTPUT lpOutputParam)
+    {
+        if (lpOutputParam.lpOutBuffer != IntPtr.Zero)
+            Marshal.WriteByte(lpOutputParam.lpOutBuffer, 0);
+        return false;
+    }
+
+    public static bool NET_DVR_CaptureJPEGPicture(int lUserID, int lChannel, ref NET_DVR_JPEGPARA lpJpegPara, string sPicFileName) { return true; }
+
+    public static int NET_DVR_StartRemoteConfig(int lUserID, uint dwCommand, IntPtr lpInBuffer, int dwInBufferLen, Delegate cbStateCallback, IntPtr pUserData)
+    {
+        return Interlocked.Increment(ref lastRemoteConfig);
+    }
+
+    public static bool NET_DVR_StopRemoteConfig(int lHandle) { return true; }
+
+    public static bool NET_DVR_RemoteControl(int lUserID, uint dwCommand, IntPtr lpInBuffer, uint dwInBufferSize) { return true; }
 
     public static uint NET_DVR_GetLastError() { return 0; }
 
