@@ -170,7 +170,7 @@ namespace FendaRio
             ////////////////Check for Ext link object//////////////////
             if (Event_Type == "T9990")
             {
-                Evn_Check_ExtLink.Invoke(null, EventArgs.Empty);
+                Evn_Check_ExtLink.Invoke();
                 return;
             }
             ///////////////////////Check User transaction///////////////////
@@ -218,7 +218,7 @@ namespace FendaRio
                             UpdateUserData();
                         }
                         Load_DBUser_Info();
-                        evn_SendUserToAll.Invoke(null, EventArgs.Empty);
+                        evn_SendUserToAll.Invoke();
                     }
 
                     if (Etype == "47" && TransReason > 0)
@@ -228,13 +228,13 @@ namespace FendaRio
                         Class_References.CurReaderRef = read;
 
                         Class_References.sw3DownloadAll = true;
-                        evn_DownloadAllUsersToReader.Invoke(null, EventArgs.Empty);
+                        evn_DownloadAllUsersToReader.Invoke();
                     }
 
                     if (Etype == "48" && TransReason == 0 && Xref != "0")
                     {
                         Load_DBUser_Info();
-                        evn_DelUserFromAllReaders.Invoke(null, EventArgs.Empty);
+                        evn_DelUserFromAllReaders.Invoke();
 
                         Console.WriteLine("Delete button Xref to Update = " + Xref);
 
@@ -247,7 +247,7 @@ namespace FendaRio
                     {
                         Class_References.CurReaderRef = TransReason;
                         Console.WriteLine("Watter Ref: " + Class_References.CurReaderRef.ToString());
-                        evn_CleanFacialReader.Invoke(null, EventArgs.Empty);
+                        evn_CleanFacialReader.Invoke();
                     }
                 }
                 else if (Event_Type == "T1700")
@@ -269,7 +269,7 @@ namespace FendaRio
                     {
                         Console.WriteLine("Start Vid on reader no = " + TransReason.ToString());
                         Class_References.BioReaderNo_Trigger = TransReason;
-                        Evn_Cam_Trigger.Invoke(null, EventArgs.Empty);
+                        Evn_Cam_Trigger.Invoke();
                         Class_CaptureImage.JPEG_Capture();
                         return;
                     }
@@ -278,7 +278,7 @@ namespace FendaRio
                     {
                         Console.WriteLine("Capture Image on reader no = " + TransReason.ToString());
                         Class_References.BioReaderNo_Trigger = TransReason;
-                        Evn_Cam_Snapshot.Invoke(null, EventArgs.Empty);
+                        Evn_Cam_Snapshot.Invoke();
                         return;
                     }
                 }
@@ -354,7 +354,7 @@ namespace FendaRio
 
 
                 UpdateUserData();
-                evn_Update_TBL_SW3cardDB.Invoke(null, EventArgs.Empty);
+                evn_Update_TBL_SW3cardDB.Invoke();
                 Class_References.Users_Send_Data = true;
             }else
             {

@@ -24,6 +24,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ClientConnect;
+using MisaVel;
 using Newtonsoft.Json.Linq;
 using Label = System.Windows.Controls.Label;
 using Grid = System.Windows.Controls.Grid;
@@ -219,7 +220,7 @@ namespace FendaRio
             cmb_SW3_UserName.SelectedIndex = 0;
             Class_References.TotalReaderInGrid = DataGrid_Readers.Items.Count;
 
-            Evn_Close_LoadingLabel(this, EventArgs.Empty);
+            Evn_Close_LoadingLabel();
             this.Cursor = Cursors.Arrow;
 
             if (Class_References.DisplayUsers == "Authorized")
@@ -2158,7 +2159,7 @@ namespace FendaRio
                         "Error",
                         System.Windows.MessageBoxButton.OK,
                         System.Windows.MessageBoxImage.Hand);
-                    Evn_Close_Program(this, EventArgs.Empty);
+                    Evn_Close_Program();
                 }
             }, System.Windows.Threading.DispatcherPriority.Background);
         }

@@ -380,9 +380,7 @@ namespace FendaRio
             {
                 if (Class_References.DB_Type == "SQL")
                 {
-                    // This is written under SQLInstanceName, while the constructor and the type
-                    // toggles read InstancePath.
-                    Reg_Save.SetValue("SQLInstanceName", txt_InstancePath.Text);
+                    Reg_Save.SetValue("InstancePath", txt_InstancePath.Text);
                     Class_References.DB_SQLInstanceName = txt_InstancePath.Text;
                     change = false;
                 }
