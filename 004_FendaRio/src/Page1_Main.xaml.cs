@@ -147,7 +147,7 @@ namespace FendaRio
             Class_SW3Listner.evn_DownloadAllUsersToReader += Trigger_DownloadAllUsers;
             Class_SW3Listner.evn_CleanFacialReader += Trigger_CleanFacialReader;
             Class_SW3Listner.Evn_Cam_Trigger += Trigger_DisplayCam;
-            Class_SW3Listner.Evn_Cam_Trigger += Trigger_CaptureImage;
+            Class_SW3Listner.Evn_Cam_Snapshot += Trigger_CaptureImage;
             Class_SW3Listner.evn_Update_TBL_SW3cardDB += Update_SW3cardDB;
             MainWindow.evn_Update_TBL_SW3cardDB += updateLocalTables;
             Window_User.Evn_UpdateUser += updateLocalTables;
@@ -2864,7 +2864,9 @@ namespace FendaRio
             File.Copy(image_path, sw3_image_path, true);
 
             string id_txt = LeadingZero(txt_EmployID.Text);
-            ClientConnect.Class_Connect.Client_Send_GetReply("T111|" + Class_References.Users_Update_SendLocalIP + "|" + id_txt + "|");
+            DataRow user = TBL_SW3cardDB.Select("REFERENCE = '" + txt_EmployID.Text + "'")[0];
+            ClientConnect.Class_Connect.Client_Send_GetReply("T111|" + Class_References.Users_Update_SendLocalIP + "|" + id_txt + "|" + txt_EmployID.Text + "|" + txt_Name.Text + "|"
+                + txt_FirstName.Text + "|" + user["AREA_GRP"] + "|" + user["STATUS"] + "|" + txt_CardNo.Text + "|" + user["PHOTO"] + "|" + user["PH_CELL"] + "|");
             Save_PhotoInDB();
             btn_SaveImg.Visibility = Visibility.Hidden;
         }

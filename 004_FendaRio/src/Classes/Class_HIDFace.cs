@@ -26,7 +26,7 @@ namespace FendaRio.Classes {
         private static readonly HttpClient _http = new HttpClient();
 
         public static async Task LoginAsync() {
-            string url = "http://192.168.1.227/hidlogin.fcgi";
+            string url = "http://" + Class_References.CurrentIP + "/hidlogin.fcgi";
             string json = "{\"login\":\"admin\",\"password\":\"PASSWORD_PLACEHOLDER\"}";
 
             var content = new StringContent(
@@ -53,7 +53,7 @@ namespace FendaRio.Classes {
                 throw new InvalidOperationException("Session not initialized");
 
             string url =
-                $"http://192.168.1.227/execute_actions.fcgi?session={Uri.EscapeDataString(_session)}";
+                $"http://{Class_References.CurrentIP}/execute_actions.fcgi?session={Uri.EscapeDataString(_session)}";
 
             string json = "{\"actions\":[{\"action\":\"sec_box\",\"parameters\":\" id=65793,reason=3\"}]}";
             var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
@@ -70,7 +70,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/load_objects.fcgi?session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/load_objects.fcgi?session=" + Uri.EscapeDataString(_session);
 
             string json = "{\"object\":\"users\"}";
             var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
@@ -87,7 +87,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-          string url = $"http://192.168.1.227/create_objects.fcgi?session=" + Uri.EscapeDataString(_session);
+          string url = $"http://{Class_References.CurrentIP}/create_objects.fcgi?session=" + Uri.EscapeDataString(_session);
 
             var payload = new {
                 @object = "users",
@@ -120,7 +120,7 @@ namespace FendaRio.Classes {
                 throw new InvalidOperationException("Session not initialized");
 
             string url =
-                $"http://192.168.1.227/user_set_image.fcgi?" +
+                $"http://{Class_References.CurrentIP}/user_set_image.fcgi?" +
                 $"user_id={Convert.ToInt32(Class_References.User_Xref)}" +
                 $"&timestamp=1624997578&match=0&" +
                 $"&session=" + Uri.EscapeDataString(_session);
@@ -149,7 +149,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/user_get_image.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/user_get_image.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
 
             var httpClient = new System.Net.Http.HttpClient();
             httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -169,7 +169,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/user_list_images.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/user_list_images.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
             var httpClient = new System.Net.Http.HttpClient();
             var content = new System.Net.Http.StringContent(string.Empty);
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
@@ -186,7 +186,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/system_information.fcgi?session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/system_information.fcgi?session=" + Uri.EscapeDataString(_session);
 
             var httpClient = new System.Net.Http.HttpClient();
             var content = new System.Net.Http.StringContent(string.Empty);
@@ -214,7 +214,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/user_set_image.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/user_set_image.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
 
             var payload = new {
                 users = new {
@@ -243,7 +243,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/destroy_objects.fcgi?session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/destroy_objects.fcgi?session=" + Uri.EscapeDataString(_session);
 
             var payload = new {
                 @object = "users",
@@ -270,7 +270,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/message_to_screen.fcgi?session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/message_to_screen.fcgi?session=" + Uri.EscapeDataString(_session);
 
             var payload = new {
                 message = "New user was added",
@@ -294,7 +294,7 @@ namespace FendaRio.Classes {
             if (string.IsNullOrWhiteSpace(_session))
                 throw new InvalidOperationException("Session not initialized");
 
-            string url = $"http://192.168.1.227/modify_objects.fcgi?session=" + Uri.EscapeDataString(_session);
+            string url = $"http://{Class_References.CurrentIP}/modify_objects.fcgi?session=" + Uri.EscapeDataString(_session);
 
             string json = "{\"object\":\"users\",\"values\":{\"name\":\"Alex Example\"},\"where\":{\"name\":\"Sample\"}}";
 
