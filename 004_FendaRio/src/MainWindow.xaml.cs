@@ -59,6 +59,7 @@ namespace FendaRio
             Process current = Process.GetCurrentProcess();
             if (Process.GetProcessesByName(current.ProcessName).Length > 1)
             {
+                startUpScreen.Evn_StartLoading += () => Evn_AlreadyRunning();
                 Evn_AlreadyRunning();
                 return;
             }
