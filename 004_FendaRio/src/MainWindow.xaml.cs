@@ -53,17 +53,17 @@ namespace FendaRio
             MyDialogInput.Evn_SaveTriggerValue += () => triggerItem.Header = triggerItem.Tag + " - " + Class_References.SaveTrig_in_mnuHeader;
             MyDialogBrowser.Evn_LoadPicture += () => Window_VideoOverlay.DisplayImage(Class_References.Picture_NamePath);
 
-            SystemTray();
-            new startUpScreen().Show();
-
             Process current = Process.GetCurrentProcess();
             if (Process.GetProcessesByName(current.ProcessName).Length > 1)
             {
-                startUpScreen.Evn_StartLoading += () => Evn_AlreadyRunning();
+                new startUpScreen();
                 Evn_AlreadyRunning();
+                Exit_Program();
                 return;
             }
             startUpScreen.Evn_StartLoading += Start_Loading;
+            SystemTray();
+            new startUpScreen().Show();
         }
 
         private void Load_Registry()
@@ -138,6 +138,8 @@ namespace FendaRio
 
             await Class_Connect.Client_Send_GetReply("T108");
             Class_References.SiteRef = Class_Connect.returnMessage.Substring(Class_Connect.returnMessage.IndexOf('|') + 1);
+            await Class_Connect.Client_Send_GetReply("T101");
+            await Class_Connect.Client_Send_GetReply("T103");
             Class_Connect.StartClientlistner();
 
             if (!string.IsNullOrEmpty(Class_References.ListenToSW3Exlink_Port))
@@ -182,9 +184,9 @@ namespace FendaRio
                 {
                     photoStart = Array.IndexOf(Class_Connect.data_ServerListner, (byte)'|', photoStart) + 1;
                 }
-                byte[] photo = new byte[Class_Connect.data_ServerListner.Length - photoStart];
+                byte[] photo = new byte[message.Length - photoStart];
                 Buffer.BlockCopy(Class_Connect.data_ServerListner, photoStart, photo, 0, photo.Length);
-                File.WriteAllBytes(Class_References.DB_Softwin3Path + "\\photo\\" + info[1] + ".jpg", photo);
+                File.WriteAllBytes(Class_References.Update_PhotoPath, photo);
                 evn_Update_UserInfo();
             }
             else if (message.StartsWith("R11U|"))

@@ -2866,7 +2866,7 @@ namespace FendaRio
             string id_txt = LeadingZero(txt_EmployID.Text);
             DataRow user = TBL_SW3cardDB.Select("REFERENCE = '" + txt_EmployID.Text + "'")[0];
             ClientConnect.Class_Connect.Client_Send_GetReply("T111|" + Class_References.Users_Update_SendLocalIP + "|" + id_txt + "|" + txt_EmployID.Text + "|" + txt_Name.Text + "|"
-                + txt_FirstName.Text + "|" + user["AREA_GRP"] + "|" + user["STATUS"] + "|" + txt_CardNo.Text + "|" + user["PHOTO"] + "|" + user["PH_CELL"] + "|");
+                + txt_FirstName.Text + "|" + user["AREA_GRP"] + "|" + user["STATUS"] + "|" + txt_CardNo.Text + "|" + (TBL_SW3cardDB.Columns.Contains("PHOTO") ? user["PHOTO"] : "") + "|" + (TBL_SW3cardDB.Columns.Contains("PH_CELL") ? user["PH_CELL"] : "") + "|");
             Save_PhotoInDB();
             btn_SaveImg.Visibility = Visibility.Hidden;
         }

@@ -58,6 +58,14 @@ namespace FendaRio
 
         public void ConnectionsFull()
         {
+            this.Cursor = Cursors.Arrow;
+            MessageBox.Show("MisaVel server has no free connections" + "\n" + "Close FendaRio on another computer and try again",
+                "Connection Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            lbl_Line.Visibility = Visibility.Visible;
+            stk_Host.Visibility = Visibility.Visible;
+            stk_Accept.Visibility = Visibility.Visible;
+            stk_connecting.Visibility = Visibility.Hidden;
+            Class_References.AutoStart = false;
         }
 
         public void close_Current()
