@@ -29,10 +29,7 @@ namespace FendaRio
                     Class_References.Update_FirstName = string.Empty;
                     Task.Run(async () =>
                     {
-                        if (Class_References.UpdateLink_AutoDel_Old)
-                        {
-                            await Class_HIDFace.DeleteUsersAsync();
-                        }
+                        await Class_HIDFace.DeleteUsersAsync();
                         await Class_HIDFace.CreateUsersAsync();
                         await Class_HIDFace.SetUserImage();
                     }).Wait();

@@ -37,7 +37,7 @@ namespace FendaRio
             }
             else
             {
-                Class_References.cmbCamRef = Convert.ToInt16(Reg_Get.GetValue("cmbCamRef"));
+                InitialBrowsePath = Reg_Get.GetValue("browsePath").ToString();
             }
         }
        

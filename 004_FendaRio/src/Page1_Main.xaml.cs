@@ -333,7 +333,7 @@ namespace FendaRio
             ConnectionSQL_SerialNo.Close();
         }
 
-        private async void CheckPing()
+        private async Task CheckPing()
         {
             bool isAvailable = await Class_PingHelper.IsIpAvailableAsync(Class_References.CurrentIP);
             if (isAvailable)
@@ -1132,9 +1132,9 @@ namespace FendaRio
         }
 
 
-        private void btn_UploadAll_Click(object sender, RoutedEventArgs e)
+        private async void btn_UploadAll_Click(object sender, RoutedEventArgs e)
         {
-            CheckPing();
+            await CheckPing();
             
             if(Ping_Answer==false)
             {
@@ -1391,8 +1391,8 @@ namespace FendaRio
             IntPtr ptrStatus = Marshal.AllocHGlobal((Int32)struStatusData.dwSize);
             Marshal.StructureToPtr(struStatusData, ptrStatus, false);
 
-            m_lGetCardCfgHandle = NetSDK.NET_DVR_StartRemoteConfig(Class_References.m_UserID, (uint)NetSDK.NET_SDK_REMOTE_CONFIG.NET_DVR_DEL_CARD, ptrCond, (int)struCond.dwSize, null, Handle);
-            if (m_lGetCardCfgHandle < 0)
+            m_lDelCardCfgHandle = NetSDK.NET_DVR_StartRemoteConfig(Class_References.m_UserID, (uint)NetSDK.NET_SDK_REMOTE_CONFIG.NET_DVR_DEL_CARD, ptrCond, (int)struCond.dwSize, null, Handle);
+            if (m_lDelCardCfgHandle < 0)
             {
                 Class_References.Act_DT = DateTime.Now.ToString();
                 Class_References.Act_Description = "Error" + NetSDK.NET_DVR_GetLastError().ToString() + " removing Facial Record " + NoToDelete + " from " + txt_ReaderName.Text + " Please try again";
@@ -1406,7 +1406,7 @@ namespace FendaRio
 
             while (true)
             {
-                dwState = NetSDK.NET_DVR_SendWithRecvRemoteConfig(m_lGetCardCfgHandle, ptrSend, struSendData.dwSize, ptrStatus, struStatusData.dwSize, ref dwReturned);
+                dwState = NetSDK.NET_DVR_SendWithRecvRemoteConfig(m_lDelCardCfgHandle, ptrSend, struSendData.dwSize, ptrStatus, struStatusData.dwSize, ref dwReturned);
                 if (dwState == (int)NetSDK.NET_SDK_CONFIG_STATUS.NET_SDK_CONFIG_STATUS_NEED_WAIT)
                 {
                     Thread.Sleep(10);
@@ -1562,7 +1562,7 @@ namespace FendaRio
                 count++;
             }
 
-            this.Dispatcher.Invoke(() =>
+            this.Dispatcher.Invoke(async () =>
             {
                 Class_References.ReaderNo = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["REFERENCE"]);
                 Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString());
@@ -1570,7 +1570,7 @@ namespace FendaRio
                 Class_References.CurrentReaderName = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["NAME"]);
 
                 this.Cursor = Cursors.Wait;
-                CheckPing();
+                await CheckPing();
 
                 if (Ping_Answer == true)
                 {
@@ -1640,7 +1640,7 @@ namespace FendaRio
         {
 
             int curRef = Class_References.CurReaderRef;
-            this.Dispatcher.Invoke(() =>
+            this.Dispatcher.Invoke(async () =>
             {
                 Console.WriteLine("Current Reader Name: " + Class_References.CurrentReaderName);
 
@@ -1649,7 +1649,7 @@ namespace FendaRio
                 Class_References.SW3_Reader = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["READER"]);
 
                 this.Cursor = Cursors.Wait;
-                CheckPing();
+                await CheckPing();
 
                 if (Ping_Answer == true)
                 {
@@ -1964,6 +1964,7 @@ namespace FendaRio
         private async void Login_InfoHID()
         {
             await FendaRio.Classes.Class_HIDFace.LoginAsync();
+            txt_status.Text = "Online";
             await FendaRio.Classes.Class_HIDFace.GetReaderInfo();
 
             Console.WriteLine("After get serial no");
@@ -2906,6 +2907,8 @@ namespace FendaRio
                 if (dr["REFERENCE"].ToString() == Class_References.BioReaderNo_Trigger.ToString())
                 {
                     Class_References.BioIPNo_Trigger = dr["IP_ADDR"].ToString();
+                    Class_References.SW3Trig_Trigger = Convert.ToString(Reg_Save.GetValue(Class_References.BioIPNo_Trigger));
+                    Class_SW3Listner.Send_Cam_Trig_to_SW3();
                     Class_References.CurrentIP = dr["IP_ADDR"].ToString();
                     Class_References.CurrentReaderName = dr["NAME"].ToString();
                 }
@@ -2939,6 +2942,7 @@ namespace FendaRio
 
         public void Trigger_CaptureImage()
         {
+            Class_CaptureImage.JPEG_Capture();
         }
 
 		private void mnuSW3Update_Click(object sender, RoutedEventArgs e)
