@@ -1,9 +1,18 @@
 // Stand-in for HikVision's device SDK wrapper CHCNetSDK (HCNetSDK.dll), which cannot be had here.
-// No device is reached: a login gives a new session id and the other calls succeed, but for the two
-// that must read an answer from the device (GetDVRConfig, STDXMLConfig): they fail with an empty reply.
+// No device is reached: each address logged in to is one plain stand-in reader, which keeps the users
+// and cards set on it while the program runs. GetDVRConfig gives a serial number made from the address,
+// STDXMLConfig answers the ISAPI requests the callers send from what the reader holds, and a captured
+// picture is a blank JPEG. The other calls succeed.
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 
 public class CHCNetSDK
 {
@@ -18,6 +27,73 @@ public class CHCNetSDK
 
     static int lastSession = -1;
     static int lastRemoteConfig = -1;
+    static readonly Dictionary<string, Reader> readers = new Dictionary<string, Reader>();
+    static readonly Dictionary<int, Reader> sessions = new Dictionary<int, Reader>();
+    protected static readonly Dictionary<int, Reader> remoteConfigs = new Dictionary<int, Reader>();
+
+    // A stand-in reader: its users (employeeNo to name) and cards (cardNo to employeeNo)
+    protected class Reader
+    {
+        public string Address;
+        public readonly SortedDictionary<string, string> Users = new SortedDictionary<string, string>();
+        public readonly Dictionary<string, string> Cards = new Dictionary<string, string>();
+
+        public string Answer(string request, string body)
+        {
+            JObject json = body.Length == 0 ? new JObject() : JObject.Parse(body);
+            List<string> listed = json.SelectTokens("$..employeeNo").Select(t => (string)t).ToList();
+            switch (request.Split('?')[0])
+            {
+                case "PUT /ISAPI/AccessControl/UserInfo/SetUp":
+                    Users[(string)json["UserInfo"]["employeeNo"]] = (string)json["UserInfo"]["name"];
+                    break;
+                case "PUT /ISAPI/AccessControl/CardInfo/SetUp":
+                    Cards[(string)json["CardInfo"]["cardNo"]] = (string)json["CardInfo"]["employeeNo"];
+                    break;
+                case "PUT /ISAPI/AccessControl/UserInfo/Delete":
+                    foreach (string employeeNo in listed.Count == 0 ? Users.Keys.ToList() : listed)
+                    {
+                        Users.Remove(employeeNo);
+                        foreach (string cardNo in Cards.Where(c => c.Value == employeeNo).Select(c => c.Key).ToList())
+                            Cards.Remove(cardNo);
+                    }
+                    break;
+                case "GET /ISAPI/AccessControl/CardInfo/Count":
+                    return "{\"CardInfoCount\":{\"cardNumber\":" + Cards.Count + "}}";
+                case "POST /ISAPI/AccessControl/UserInfo/Search":
+                    JToken cond = json["UserInfoSearchCond"];
+                    List<string> found = Users.Keys.Where(e => listed.Count == 0 || listed.Contains(e))
+                        .Skip((int)cond["searchResultPosition"]).Take((int)cond["maxResults"]).ToList();
+                    return new JObject(new JProperty("UserInfoSearch", new JObject(
+                        new JProperty("responseStatusStrg", found.Count == 0 ? "NO MATCH" : "OK"),
+                        new JProperty("UserInfo", new JArray(found.Select(e => new JObject(
+                            new JProperty("employeeNo", e),
+                            new JProperty("name", Users[e]),
+                            new JProperty("numOfCard", Cards.Values.Count(c => c == e)),
+                            new JProperty("numOfFace", 0)))))))).ToString();
+            }
+            return "{\"statusCode\":1,\"statusString\":\"OK\"}";
+        }
+    }
+
+    static int Login(string address)
+    {
+        int session = Interlocked.Increment(ref lastSession);
+        lock (readers)
+        {
+            if (!readers.ContainsKey(address))
+                readers[address] = new Reader { Address = address };
+            sessions[session] = readers[address];
+        }
+        return session;
+    }
+
+    protected static Reader ReaderOf(Dictionary<int, Reader> handles, int handle)
+    {
+        Reader reader;
+        lock (readers)
+            return handles.TryGetValue(handle, out reader) ? reader : null;
+    }
 
     public delegate void MSGCallBack(int lCommand, ref NET_DVR_ALARMER pAlarmer, IntPtr pAlarmInfo, uint dwBufLen, IntPtr pUser);
 
@@ -143,22 +219,55 @@ public class CHCNetSDK
 
     public static bool NET_DVR_GetDVRConfig(int lUserID, uint dwCommand, int lChannel, IntPtr lpOutBuffer, uint dwOutBufferSize, ref uint lpBytesReturned)
     {
+        Reader reader = ReaderOf(sessions, lUserID);
         lpBytesReturned = 0;
-        return false;
+        if (reader == null || dwCommand != NetSDK.NET_DVR_GET_DEVICECFG_V40)
+            return false;
+        string serial = "SN" + Regex.Replace(reader.Address, "[^0-9A-Za-z]", "").PadLeft(9, '0');
+        lpBytesReturned = Math.Min(SERIALNO_LEN, dwOutBufferSize);
+        Marshal.Copy(Encoding.ASCII.GetBytes(serial.PadRight(SERIALNO_LEN, '\0')), 0, lpOutBuffer, (int)lpBytesReturned);
+        return true;
     }
 
     public static bool NET_DVR_STDXMLConfig(int lUserID, ref NET_DVR_XML_CONFIG_INPUT lpInputParam, ref NET_DVR_XML_CONFIG_OUTPUT lpOutputParam)
     {
-        if (lpOutputParam.lpOutBuffer != IntPtr.Zero)
-            Marshal.WriteByte(lpOutputParam.lpOutBuffer, 0);
-        return false;
+        Reader reader = ReaderOf(sessions, lUserID);
+        string reply = "";
+        if (reader != null)
+        {
+            string request = Marshal.PtrToStringAnsi(lpInputParam.lpRequestUrl, (int)lpInputParam.dwRequestUrlLen);
+            string body = lpInputParam.lpInBuffer == IntPtr.Zero ? "" : Marshal.PtrToStringAnsi(lpInputParam.lpInBuffer, (int)lpInputParam.dwInBufferSize);
+            lock (reader)
+                reply = reader.Answer(request, body);
+        }
+        byte[] bytes = Encoding.Default.GetBytes(reply + "\0");
+        Marshal.Copy(bytes, 0, lpOutputParam.lpOutBuffer, Math.Min(bytes.Length, (int)lpOutputParam.dwOutBufferSize));
+        return reader != null;
     }
 
-    public static bool NET_DVR_CaptureJPEGPicture(int lUserID, int lChannel, ref NET_DVR_JPEGPARA lpJpegPara, string sPicFileName) { return true; }
+    public static bool NET_DVR_CaptureJPEGPicture(int lUserID, int lChannel, ref NET_DVR_JPEGPARA lpJpegPara, string sPicFileName)
+    {
+        try
+        {
+            using (Bitmap blank = new Bitmap(640, 480))
+                blank.Save(sPicFileName, ImageFormat.Jpeg);
+            return true;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
 
     public static int NET_DVR_StartRemoteConfig(int lUserID, uint dwCommand, IntPtr lpInBuffer, int dwInBufferLen, Delegate cbStateCallback, IntPtr pUserData)
     {
-        return Interlocked.Increment(ref lastRemoteConfig);
+        Reader reader = ReaderOf(sessions, lUserID);
+        if (reader == null)
+            return -1;
+        int handle = Interlocked.Increment(ref lastRemoteConfig);
+        lock (readers)
+            remoteConfigs[handle] = reader;
+        return handle;
     }
 
     public static bool NET_DVR_StopRemoteConfig(int lHandle) { return true; }
@@ -169,12 +278,12 @@ public class CHCNetSDK
 
     public static int NET_DVR_Login_V30(string sDVRIP, int wDVRPort, string sUserName, string sPassword, ref NET_DVR_DEVICEINFO_V30 lpDeviceInfo)
     {
-        return Interlocked.Increment(ref lastSession);
+        return Login(sDVRIP);
     }
 
     public static int NET_DVR_Login_V40(ref NET_DVR_USER_LOGIN_INFO pLoginInfo, ref NET_DVR_DEVICEINFO_V40 lpDeviceInfo)
     {
-        return Interlocked.Increment(ref lastSession);
+        return Login(pLoginInfo.sDeviceAddress);
     }
 
     public static bool NET_DVR_Logout(int iUserID) { return true; }

@@ -1,7 +1,9 @@
 // Stand-ins for two more of HikVision's wrappers of the same device SDK (HCNetSDK.dll): CHCNetSDK2 and
-// NetSDK hand every call on to the CHCNetSDK stand-in; NetSDK adds the card and face structures.
+// NetSDK hand every call on to the CHCNetSDK stand-in; NetSDK adds the card and face structures, and
+// its card-delete remote config removes the card it is sent from the session's stand-in reader.
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 public class CHCNetSDK2 : CHCNetSDK
 {
@@ -97,6 +99,12 @@ public class NetSDK : CHCNetSDK
     public static int NET_DVR_SendWithRecvRemoteConfig(int lHandle, IntPtr lpInBuff, uint dwInBuffSize, IntPtr lpOutBuff, uint dwOutBuffSize, ref uint dwOutDataLen)
     {
         dwOutDataLen = 0;
+        Reader reader = ReaderOf(remoteConfigs, lHandle);
+        if (reader == null)
+            return (int)NET_SDK_CONFIG_STATUS.NET_SDK_CONFIG_STATUS_EXCEPTION;
+        NET_DVR_CARD_SEND_DATA card = (NET_DVR_CARD_SEND_DATA)Marshal.PtrToStructure(lpInBuff, typeof(NET_DVR_CARD_SEND_DATA));
+        lock (reader)
+            reader.Cards.Remove(Encoding.UTF8.GetString(card.byCardNo).TrimEnd('\0'));
         return (int)NET_SDK_CONFIG_STATUS.NET_SDK_CONFIG_STATUS_FINISH;
     }
 }
