@@ -58,14 +58,7 @@ namespace FendaRio
 
         public void ConnectionsFull()
         {
-            this.Cursor = Cursors.Arrow;
-            MessageBox.Show("MisaVel server has no free connections" + "\n" + "Close FendaRio on another computer and try again",
-                "Connection Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-            lbl_Line.Visibility = Visibility.Visible;
-            stk_Host.Visibility = Visibility.Visible;
-            stk_Accept.Visibility = Visibility.Visible;
-            stk_connecting.Visibility = Visibility.Hidden;
-            Class_References.AutoStart = false;
+            ConnectionError("MisaVel server has no free connections" + "\n" + "Close FendaRio on another computer and try again");
         }
 
         public void close_Current()
@@ -116,9 +109,13 @@ namespace FendaRio
 
         private void ServerError()
         {
+            ConnectionError("Error connecting to MisaVel server" + "\n" + "Make sure MisaVel server is running on Host computer");
+        }
+
+        private void ConnectionError(string text)
+        {
             this.Cursor = Cursors.Arrow;
-            MessageBox.Show("Error connecting to MisaVel server" + "\n" + "Make sure MisaVel server is running on Host computer",
-                "Connection Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            MessageBox.Show(text, "Connection Error", MessageBoxButton.OK, MessageBoxImage.Hand);
             lbl_Line.Visibility = Visibility.Visible;
             stk_Host.Visibility = Visibility.Visible;
             stk_Accept.Visibility = Visibility.Visible;
@@ -152,15 +149,8 @@ namespace FendaRio
             {
                 // Only SocketException is caught; ip stays null, which startup treats as a failed
                 // resolve.
-                this.Cursor = Cursors.Arrow;
-                MessageBox.Show("Error connecting to host" + "\n" + "Make sure hostname is correct",
-                    "Connection Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 Console.WriteLine("Error resolving hostname: " + hostname);
-                lbl_Line.Visibility = Visibility.Visible;
-                stk_Host.Visibility = Visibility.Visible;
-                stk_Accept.Visibility = Visibility.Visible;
-                stk_connecting.Visibility = Visibility.Hidden;
-                Class_References.AutoStart = false;
+                ConnectionError("Error connecting to host" + "\n" + "Make sure hostname is correct");
             }
             this.Cursor = Cursors.Arrow;
             return ip;
