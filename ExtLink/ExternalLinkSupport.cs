@@ -777,13 +777,10 @@ namespace ExtLink
 		//=================================================================================
 		internal override void StopWorker(int waitPeriod)
 		{
-			// The listener is stopped only when the thread was still alive. If the thread had
-			// already ended, the listener is left running.
-			if (!IsRunning)
-				return;
-
+			// The listener is stopped whether or not the thread was still alive.
 			// Let our master thread class shut the worker down
-			base.StopWorker(waitPeriod);
+			if (IsRunning)
+				base.StopWorker(waitPeriod);
 
 			// Shut down our TCP listener			
 			if (_listener != null)
@@ -846,6 +843,10 @@ namespace ExtLink
 					{
 						try
 						{
+							// release the dropped connection before accepting the new one
+							if (socket != null)
+								socket.Close();
+
 							// accept the connection from the remote host
 							socket = _listener.AcceptSocket();
 
@@ -860,7 +861,7 @@ namespace ExtLink
 						// note: connection status will be updated in the next for loop
 
 						// connected so update message response timer
-						if (socket.Connected)
+						if ((socket != null) && socket.Connected)
 						{
 							lastMessageTime = DateTime.Now;
 							_remoteDisconnected = false;
@@ -883,10 +884,10 @@ namespace ExtLink
                 byte[] outbuffer = null;
 				ExternalLinkMessage message = null;
 
-				// Send the message at the head of the queue - remove it from the queue
-				message = _outboundMessageQueue.GetNextMessage(false);			// don't peek
-				// A message is removed from the queue before it is sent. If Send fails, the
-				// exception is swallowed and the message is gone.
+				// Send the message at the head of the queue - remove it from the queue once sent
+				message = _outboundMessageQueue.GetNextMessage(true);			// peek
+				// If Send fails, the message stays at the head of the queue and is sent again
+				// once the remote host has connected.
 				if (message != null)
 				{
 					// Generate the message to send
@@ -895,6 +896,7 @@ namespace ExtLink
 					try
 					{
 						socket.Send(outbuffer);
+						_outboundMessageQueue.GetNextMessage(false);
 					}
 					catch
 					{

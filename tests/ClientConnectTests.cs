@@ -62,11 +62,45 @@ public class ClientConnectTests
     }
 
     [Fact]
+    public async Task ALengthInPiecesIsReadWholeAndACutReplyIsNotSaved()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 3700);
+        listener.Start();
+        Task server = Task.Run(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream stream = client.GetStream();
+                stream.Read(new byte[20000], 0, 20000);
+                stream.Write(new byte[] { 2, 0 }, 0, 2);
+                Thread.Sleep(300);
+                stream.Write(new byte[] { 0, 0, 7, 8 }, 0, 4);
+                stream.Read(new byte[20000], 0, 20000);
+                stream.Write(BitConverter.GetBytes(10), 0, 4);
+                stream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+            listener.Stop();
+        });
+
+        Class_Connect.OpenConnection("127.0.0.1");
+        string area = Class_Connect.ApplicationDir + @"Database\Area.mdb";
+        await Class_Connect.Client_Send_GetReply("T102");
+        Assert.Equal(new byte[] { 7, 8 }, File.ReadAllBytes(area));
+        await Assert.ThrowsAsync<IOException>(() => Class_Connect.Client_Send_GetReply("T102"));
+        Assert.Equal(new byte[] { 7, 8 }, File.ReadAllBytes(area));
+        await server;
+    }
+
+    [Fact]
     public void PushFromTheServerIsKept()
     {
         Class_Connect.StartClientlistner();
         using (var push = new TcpClient("127.0.0.1", 3710))
+        {
             push.GetStream().Write(Encoding.ASCII.GetBytes("T00X"), 0, 4);
+            push.ReceiveTimeout = 5000;
+            Assert.Equal(0, push.GetStream().Read(new byte[1], 0, 1));
+        }
         for (int i = 0; i < 50 && Class_Connect.returnMessage != "T00X"; i++)
             Thread.Sleep(100);
         Assert.Equal("T00X", Class_Connect.returnMessage);

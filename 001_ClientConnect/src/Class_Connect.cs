@@ -107,7 +107,14 @@ namespace ClientConnect
 
 
             byte[] length = new byte[4];
-            bytesRead = stream.Read(length, 0, 4);
+            for (int lengthRead = 0; lengthRead < 4; lengthRead += bytesRead)
+            {
+                bytesRead = stream.Read(length, lengthRead, 4 - lengthRead);
+                if (bytesRead == 0)
+                {
+                    throw new IOException("The server closed the connection.");
+                }
+            }
 
             int dataLength = BitConverter.ToInt32(length, 0);
             if (dataLength < 0)
@@ -127,7 +134,7 @@ namespace ClientConnect
                     bytesRead = stream.Read(packet, 0, nextPacketSize);
                     if (bytesRead == 0)
                     {
-                        break;
+                        throw new IOException("The server closed the connection before the whole reply arrived.");
                     }
                     received.Write(packet, 0, bytesRead);
                     allBytesRead += bytesRead;
@@ -319,6 +326,7 @@ namespace ClientConnect
             data_ServerListner = buffer;
             returnMessage = message;
             Evn_ReturnServerMessage();
+            client.Close();
         }
 
     }
