@@ -22,34 +22,36 @@ namespace ObdaVel
             string DataSource = @"c:\softwin3\database\card.mdb";
             string Column = "";
 
-            // ConnectionString can only be set while the connection is closed, so this relies on
-            // the previous call having reached Close.
+            // ConnectionString can only be set while the connection is closed; every call closes
+            // it in its finally block.
             OLEConnection_SW3Bio.ConnectionString
             = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source="
             + DataSource
             + ";Persist Security Info=False";
 
             OLEConnection_SW3Bio.Open();
-
-            string TempletPath = AppDomain.CurrentDomain.BaseDirectory + @"HIKtemplet.tmp";
-            Column = "Hikvision Templet";
-
-            byte[] BinBuffer = Encoding.ASCII.GetBytes(Column);
-
-            string InsertStringSQLDB = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '"
-                + BinBuffer+ "' WHERE REFERENCE = ?";
-
-            using(OleDbCommand cmd37 = new OleDbCommand(InsertStringSQLDB, OLEConnection_SW3Bio))
+            try
             {
-                // A null reference is sent as an empty string, so the WHERE then matches only rows
-                // whose REFERENCE is empty.
-                cmd37.Parameters.AddWithValue("?", (object)Class_References.BioTempToletUpdate ?? "");
-                cmd37.ExecuteNonQuery();
-            }
+                string TempletPath = AppDomain.CurrentDomain.BaseDirectory + @"HIKtemplet.tmp";
+                Column = "Hikvision Templet";
 
-            // Close is skipped if ExecuteNonQuery throws, which leaves the static connection open
-            // for the next call.
-            OLEConnection_SW3Bio.Close();
+                byte[] BinBuffer = Encoding.ASCII.GetBytes(Column);
+
+                string InsertStringSQLDB = "UPDATE FP_CARDS SET [WAVETEMPLATE] = ? WHERE REFERENCE = ?";
+
+                using(OleDbCommand cmd37 = new OleDbCommand(InsertStringSQLDB, OLEConnection_SW3Bio))
+                {
+                    cmd37.Parameters.AddWithValue("?", BinBuffer);
+                    // A null reference is sent as an empty string, so the WHERE then matches only rows
+                    // whose REFERENCE is empty.
+                    cmd37.Parameters.AddWithValue("?", (object)Class_References.BioTempToletUpdate ?? "");
+                    cmd37.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                OLEConnection_SW3Bio.Close();
+            }
         }
     }
     /*********************************************************************************/

@@ -14,8 +14,7 @@ namespace ObdaVel
         /************ Declarations ***************************************************/
         private static OleDbConnection ConnectionAccess_User = new OleDbConnection();
         /// <summary>
-        /// Each branch has its own static connection, so an open connection left behind by one
-        /// branch does not block the other branch.
+        /// Each branch has its own static connection, closed again when the branch ends.
         /// </summary>
         private static OleDbConnection ConnectionAccess_UserExist = new OleDbConnection();
 
@@ -36,25 +35,29 @@ namespace ObdaVel
                     + DataSource
                     + ";Persist Security Info=False";
                 ConnectionAccess_User.Open();
-
-                DateTime time = DateTime.Now;
-
-                // The date is built into the SQL text between # delimiters, so Jet has to parse
-                // the local DateTime format. Only XREF and CARDNUM are bound.
-                string SQLCmd = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(#" + DateTime.Now.ToString() + "#,?,?)";
-
-                using (OleDbCommand script = new OleDbCommand(SQLCmd, ConnectionAccess_User))
+                try
                 {
-                    // OLE DB binds "?" placeholders by position, not by name. These two parameters
-                    // must stay in the XREF then CARDNUM order.
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
-                    // The statement is a plain INSERT with no existence check, so calling it for
-                    // an XREF that already has a row adds another row.
-                    script.ExecuteNonQuery();
-                }
+                    DateTime time = DateTime.Now;
 
-                ConnectionAccess_User.Close();
+                    // The date is bound as a parameter, so Jet never parses a local date format.
+                    string SQLCmd = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(?,?,?)";
+
+                    using (OleDbCommand script = new OleDbCommand(SQLCmd, ConnectionAccess_User))
+                    {
+                        // OLE DB binds "?" placeholders by position, not by name. These parameters
+                        // must stay in the DATE, XREF then CARDNUM order.
+                        script.Parameters.Add("?", OleDbType.Date).Value = DateTime.Now;
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                        // The statement is a plain INSERT with no existence check, so calling it for
+                        // an XREF that already has a row adds another row.
+                        script.ExecuteNonQuery();
+                    }
+                }
+                finally
+                {
+                    ConnectionAccess_User.Close();
+                }
             }
             /*******************************************************************/
             if (Class_References.Update_Value == "U")
@@ -67,20 +70,25 @@ namespace ObdaVel
                     + ";Persist Security Info=False";
 
                 ConnectionAccess_UserExist.Open();
-
-                string SQLCmd = "UPDATE HIKFACE_CARDS SET [DATE] = #" + DateTime.Now.ToString() + "#,CARDNUM = ? WHERE XREF = ?";
-
-                using (OleDbCommand script = new OleDbCommand(SQLCmd,ConnectionAccess_UserExist))
+                try
                 {
-                    // The order here is the reverse of the insert because CARDNUM comes before
-                    // XREF in the SET and WHERE text.
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
-                    // If no row has this XREF, the update changes nothing and raises no error.
-                    script.ExecuteNonQuery();
-                }
+                    string SQLCmd = "UPDATE HIKFACE_CARDS SET [DATE] = ?,CARDNUM = ? WHERE XREF = ?";
 
-                ConnectionAccess_UserExist.Close();
+                    using (OleDbCommand script = new OleDbCommand(SQLCmd,ConnectionAccess_UserExist))
+                    {
+                        // The order here is DATE, CARDNUM, XREF because CARDNUM comes before
+                        // XREF in the SET and WHERE text.
+                        script.Parameters.Add("?", OleDbType.Date).Value = DateTime.Now;
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                        // If no row has this XREF, the update changes nothing and raises no error.
+                        script.ExecuteNonQuery();
+                    }
+                }
+                finally
+                {
+                    ConnectionAccess_UserExist.Close();
+                }
             }
         }
     }

@@ -21,38 +21,41 @@ namespace ObdaVel
  
             Console.WriteLine("Gaan nou new user Update");
 
-            // ConnectionString must be set while the connection is closed. If an earlier call
-            // threw before Close, Open here fails.
+            // ConnectionString must be set while the connection is closed; each call closes it.
             ConnectionAccess_NewUser.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Persist Security Info=False";
 
             ConnectionAccess_NewUser.Open();
-
-            Console.WriteLine("Wat REFERENCE Update - " + Class_References.Update_Xref);
-            Console.WriteLine("Wat is AG - " + Class_References.Update_ag);
-            Console.WriteLine("Wat is status - " + Class_References.Update_stat);
-
-            // There are eight positional placeholders. The parameters below must be added in
-            // exactly this column order, ending with REFERENCE for the WHERE.
-            string SQLUpdateCMD = "UPDATE CARD_DATA SET NAME = ?,FIRST_NAMES = ?,CARD_NUM = ?,AREA_GRP = ?,STATUS = ?,PHOTO = ?,PH_CELL = ? WHERE REFERENCE = ?";
-
-            using (OleDbCommand script5 = new OleDbCommand(SQLUpdateCMD, ConnectionAccess_NewUser))
+            try
             {
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_Name ?? "");
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_firstname ?? "");
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_ag ?? "");
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_stat ?? "");
-                // Update_photoquality fills the PHOTO column.
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_photoquality ?? "");
-                // Update_Spare fills PH_CELL.
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_Spare ?? "");
-                // Null values become empty strings, so a missing field blanks that column rather
-                // than leaving it unchanged.
-                script5.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
-                script5.ExecuteNonQuery();
-            }
+                Console.WriteLine("Wat REFERENCE Update - " + Class_References.Update_Xref);
+                Console.WriteLine("Wat is AG - " + Class_References.Update_ag);
+                Console.WriteLine("Wat is status - " + Class_References.Update_stat);
 
-            ConnectionAccess_NewUser.Close();
+                // There are eight positional placeholders. The parameters below must be added in
+                // exactly this column order, ending with REFERENCE for the WHERE.
+                string SQLUpdateCMD = "UPDATE CARD_DATA SET NAME = ?,FIRST_NAMES = ?,CARD_NUM = ?,AREA_GRP = ?,STATUS = ?,PHOTO = ?,PH_CELL = ? WHERE REFERENCE = ?";
+
+                using (OleDbCommand script5 = new OleDbCommand(SQLUpdateCMD, ConnectionAccess_NewUser))
+                {
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Name ?? "");
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_firstname ?? "");
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_ag ?? "");
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_stat ?? "");
+                    // Update_photoquality fills the PHOTO column.
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_photoquality ?? "");
+                    // Update_Spare fills PH_CELL.
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Spare ?? "");
+                    // Null values become empty strings, so a missing field blanks that column rather
+                    // than leaving it unchanged.
+                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                    script5.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                ConnectionAccess_NewUser.Close();
+            }
 
             Console.WriteLine("Update Done");
         }

@@ -31,23 +31,27 @@ namespace ObdaVel
                 ConnectionAccess_UserExist.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + DataSource + ";Persist Security Info=False";
 
                 ConnectionAccess_UserExist.Open();
-
-                // The timestamp is embedded as literal text in local DateTime format inside Jet's
-                // # delimiters.
-                string SQLCmd = "UPDATE HIKFACE_CARDS SET [DATE] = #" + DateTime.Now.ToString() + "#,CARDNUM = ? WHERE XREF = ?";
-
-                using (OleDbCommand script = new OleDbCommand(SQLCmd, ConnectionAccess_UserExist))
+                try
                 {
-                    // The positional order CARDNUM then XREF follows the SET-before-WHERE order in
-                    // the SQL.
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
-                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
-                    // An XREF with no existing row is left without a link, because no insert is
-                    // done here.
-                    script.ExecuteNonQuery();
+                    // The timestamp is bound as a parameter, so Jet never parses a local date format.
+                    string SQLCmd = "UPDATE HIKFACE_CARDS SET [DATE] = ?,CARDNUM = ? WHERE XREF = ?";
+
+                    using (OleDbCommand script = new OleDbCommand(SQLCmd, ConnectionAccess_UserExist))
+                    {
+                        // The positional order DATE, CARDNUM then XREF follows the SET-before-WHERE
+                        // order in the SQL.
+                        script.Parameters.Add("?", OleDbType.Date).Value = DateTime.Now;
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                        script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                        // An XREF with no existing row is left without a link, because no insert is
+                        // done here.
+                        script.ExecuteNonQuery();
+                    }
                 }
-               
-                ConnectionAccess_UserExist.Close();
+                finally
+                {
+                    ConnectionAccess_UserExist.Close();
+                }
             }
         }
     }

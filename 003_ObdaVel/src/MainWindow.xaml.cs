@@ -404,7 +404,15 @@ namespace ObdaVel
             {
                 byte[] buffer = new byte[24000];
 
-                int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                int bytesRead;
+                try
+                {
+                    bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                }
+                catch (IOException)
+                {
+                    bytesRead = 0;
+                }
 
                 if (bytesRead == 0)
                 {
@@ -461,11 +469,22 @@ namespace ObdaVel
                     Client_IP = receivedMessage.Substring(location1 + 1, location2 - location1 - 1);
                     Class_References.PhotoNoCM = PhotoNo;
 
-                    int MinusFromBuffer = location11 + 1;
-                    byte[] newArray = new byte[buffer.Length - MinusFromBuffer];
-                    Buffer.BlockCopy(buffer, MinusFromBuffer, newArray, 0, newArray.Length);
-
-                    File.WriteAllBytes(photoFile, newArray);
+                    int MinusFromBuffer = Encoding.UTF8.GetByteCount(receivedMessage.Substring(0, location11 + 1));
+                    using (MemoryStream photo = new MemoryStream())
+                    {
+                        photo.Write(buffer, MinusFromBuffer, bytesRead - MinusFromBuffer);
+                        // The photo has no length before it: read on until the JPEG's end marker (FF D9) has come.
+                        while (photo.Length < 2 || photo.GetBuffer()[photo.Length - 2] != 0xFF || photo.GetBuffer()[photo.Length - 1] != 0xD9)
+                        {
+                            int more = await stream.ReadAsync(buffer, 0, buffer.Length);
+                            if (more == 0)
+                            {
+                                break;
+                            }
+                            photo.Write(buffer, 0, more);
+                        }
+                        File.WriteAllBytes(photoFile, photo.ToArray());
+                    }
                     if (Class_References.DBType == "SQL")
                     {
                         Save_PhotoInDBSQL();
@@ -534,7 +553,7 @@ namespace ObdaVel
                     Class_References.Message_Activity = "R115|XXXXXXXXXXX";
                     Show_Activity();
                     SendBackClient(client);
-                    return;
+                    break;
                 }
                 else if (receivedMessage.Substring(0, 4) == "T3xx")
                 {
@@ -703,6 +722,10 @@ namespace ObdaVel
                 }
                 Show_Activity();
             }
+
+            ClientIPlist.Remove(clientIP[0]);
+            lbl_ConnectionCount.Content = ClientIPlist.Count.ToString();
+            client.Close();
         }
 
         private async Task SendFile(TcpClient client)
@@ -1214,27 +1237,34 @@ namespace ObdaVel
 
         private void SendUserchangesToClients(string ClientIp, string userinfotosend)
         {
+            try
+            {
+                IPAddress clientIp = IPAddress.Parse(ClientIp);
+                // create a new TCP client and connect it to the remote device
+                clientclient = new TcpClient();
+                clientclient.Connect(clientIp, clientPort);
 
-            IPAddress clientIp = IPAddress.Parse(ClientIp);
-            // create a new TCP client and connect it to the remote device
-            clientclient = new TcpClient();
-            clientclient.Connect(clientIp, clientPort);
-
-            // get a network stream for the client
-            clientstream = clientclient.GetStream();
+                // get a network stream for the client
+                clientstream = clientclient.GetStream();
 
 
-            // send the message to the remote device
-            byte[] bytes = Encoding.ASCII.GetBytes(userinfotosend);
-            clientstream.Write(bytes, 0, userinfotosend.Length);
+                // send the message to the remote device
+                byte[] bytes = Encoding.ASCII.GetBytes(userinfotosend);
+                clientstream.Write(bytes, 0, userinfotosend.Length);
 
-            Class_References.Message_Activity = "Send user info to client";
+                Class_References.Message_Activity = "Send user info to client";
 
-            Show_Activity();
+                Show_Activity();
 
-            // close the client and stream
-            clientclient.Close();
-            clientstream.Close();
+                // close the client and stream
+                clientclient.Close();
+                clientstream.Close();
+            }
+            catch (Exception e)
+            {
+                Class_References.Message_Activity = "Error connecting to client: " + e.Message;
+                Show_Activity();
+            }
         }
 
         private async Task SendStringBacktoClient(TcpClient client)
@@ -1377,6 +1407,7 @@ namespace ObdaVel
                     var success = result.AsyncWaitHandle.WaitOne(timeout);
                     if (success)
                     {
+                        client.EndConnect(result);
                         Console.WriteLine("Port is open");
                         Class_References.PortIsOpen = true;
                     }
@@ -1419,6 +1450,10 @@ namespace ObdaVel
                     if (Convert.ToInt32(versionsplit[i]) > Convert.ToInt32(Currentversionsplit[i]))
                     {
                         update_bool = true;
+                        break;
+                    }
+                    if (Convert.ToInt32(versionsplit[i]) < Convert.ToInt32(Currentversionsplit[i]))
+                    {
                         break;
                     }
                 }

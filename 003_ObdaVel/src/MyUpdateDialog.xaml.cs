@@ -17,6 +17,7 @@ namespace ObdaVel
     public MyUpdateDialog()
     {
       InitializeComponent();
+      Closed += delegate { Reg_Save.Close(); };
 
       // Update available
       if (Class_References.update_OK)

@@ -11,8 +11,8 @@ namespace ObdaVel
   public partial class Window_AddFaceReader : Window
   {
     /// <summary>
-    /// Filled from the row's Reference before Remove_Bio, which uses it in both its query and its
-    /// update.
+    /// Filled from the row's Reference before Remove_Bio, which finds the FP_READER row whose READER
+    /// it is.
     /// </summary>
     private int RemoveRef = 0; //placeholder to record id of bio removed
 
@@ -27,10 +27,16 @@ namespace ObdaVel
 
     public Window_AddFaceReader()
     {
-      // These are static events, so each new instance of this window adds one more handler.
+      // These are static events, so each instance of this window removes its handlers when it closes.
       Window_AddFaceInfo.Event_TrigNewSave += new EventHandler(LVapps_SaveList);
       Window_AddFaceInfo.Event_TrigNewCancel += new EventHandler(LVapps_CancelList);
       Window_AddFaceInfo.Event_TrigNewRemove += new EventHandler(LVapps_RemoveList);
+      Closed += delegate
+      {
+        Window_AddFaceInfo.Event_TrigNewSave -= LVapps_SaveList;
+        Window_AddFaceInfo.Event_TrigNewCancel -= LVapps_CancelList;
+        Window_AddFaceInfo.Event_TrigNewRemove -= LVapps_RemoveList;
+      };
 
       InitializeComponent();
 
@@ -411,9 +417,8 @@ namespace ObdaVel
         }
         else
         {
-          // Max throws on an empty table, so this insert needs at least one existing FP_READER
-          // row. Example: the largest REFERENCE is 7, so the new row gets 8.
-          var maxRef = TBL_AccessBIO.AsEnumerable().Max(row => row.Field<int>("REFERENCE"));
+          // An empty table counts as 0. Example: the largest REFERENCE is 7, so the new row gets 8.
+          var maxRef = TBL_AccessBIO.AsEnumerable().Select(row => row.Field<int>("REFERENCE")).DefaultIfEmpty(0).Max();
 
           int newMax = maxRef + 1;
 
@@ -449,9 +454,8 @@ namespace ObdaVel
 
       OleDbConnection AccessConnect = new OleDbConnection(@"Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + AccessPath + ";Persist Security Info=False");
       AccessConnect.Open();
-      // Only the row whose REFERENCE equals RemoveRef is loaded, and that row's READER must also
-      // match the list reference.
-      OleDbDataAdapter AccessAdapt = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, NAME, IP_ADDR, TYPE, READER FROM FP_READER WHERE REFERENCE = " + RemoveRef.ToString(), AccessConnect);
+      // Only the device linked to reader RemoveRef is loaded; its own REFERENCE picks the row to reset.
+      OleDbDataAdapter AccessAdapt = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, NAME, IP_ADDR, TYPE, READER FROM FP_READER WHERE READER = " + RemoveRef.ToString(), AccessConnect);
       OleDbCommandBuilder AccessBuilder = new OleDbCommandBuilder(AccessAdapt);
       AccessAdapt.Fill(TBL_AccessBIO);
 
@@ -476,10 +480,11 @@ namespace ObdaVel
           string saveSql = "UPDATE FP_READER SET [NAME] = 'Name " + RemoveRef.ToString()
             + "'" + ",[IP_ADDR] = ''" +
             ",[TYPE] = 3"
-            + " WHERE [REFERENCE] = " + RemoveRef.ToString();
+            + " WHERE [REFERENCE] = ?";
 
           using (var cmd = new OleDbCommand(saveSql, AccessConnect))
           {
+            cmd.Parameters.AddWithValue("@REFERENCE", rw["REFERENCE"]);
             cmd.ExecuteNonQuery();
           }
 
