@@ -85,6 +85,21 @@ public class FendaRioTests
     }
 
     [Fact]
+    public void HikReadersAreLoggedInForTheTimeAndAFailedDeleteIsReported()
+    {
+        Class_References.IP_List.Clear();
+        Class_References.IP_List.Add("127.0.0.1");
+        Class_References.m_UserID = -1;
+        Class_Time.SetAllTime();
+        Assert.True(Class_References.m_UserID >= 0);
+
+        Class_References.load_cardID = 42;
+        Assert.True(Class_HIKFace.DelSingelUser());
+        Class_References.m_UserID = -1;
+        Assert.False(Class_HIKFace.DelSingelUser());
+    }
+
+    [Fact]
     public async Task PingAnswersForAReachableAddressOnly()
     {
         Assert.True(await Class_PingHelper.IsIpAvailableAsync("127.0.0.1"));

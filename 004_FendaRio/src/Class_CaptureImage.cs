@@ -125,7 +125,7 @@ namespace FendaRio
 
                 // Crop each detected face and save it as a separate image
                 Mat faceImage = new Mat(image, face);
-                string faceImagePath = $"C:\\Seltalor3\\Photo\\1.jpg";
+                string faceImagePath = $"C:\\Seltalor3\\Photo\\{faceIndex + 1}.jpg";
                 faceImage.Save(faceImagePath);
 
                 faceIndex++;

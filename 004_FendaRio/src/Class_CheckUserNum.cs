@@ -31,83 +31,89 @@ namespace FendaRio
             {
                 ConnectionAccess_User.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Persist Security Info=False";
                 ConnectionAccess_User.Open();
-
-                var CardNoData = new DataTable();
-                CardNoData.Clear();
                 try
                 {
-
-                    AdapterAccess_User = new OleDbDataAdapter("SELECT * FROM HIKFACE_CARDS", ConnectionAccess_User);
-                    BuilderAccess_User = new OleDbCommandBuilder(AdapterAccess_User);
-                    AdapterAccess_User.Fill(CardNoData);
-                }
-                catch
-                {
-
-                }
-
-                Num_Exists = CardNoData.AsEnumerable().Any(row => row.Field<int>("XREF") == Class_References.load_cardID);
-
-                if (Num_Exists == false)
-                {
-                    //Insert Into table
-                    Console.WriteLine("Update new record");
-
-                    Class_References.UpdateLink_OldCardNum = Class_References.load_cardNumber;
-                    Class_References.UpdateLink_Value = "I";
-
-                    DateTime myDateTime = DateTime.Now;
-
-                    string value = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(#" + DateTime.Now.ToString() + "#,'" + Class_References.load_cardID + "',?)";
-                    using (var cmd = new OleDbCommand(value, ConnectionAccess_User))
+                    var CardNoData = new DataTable();
+                    CardNoData.Clear();
+                    try
                     {
-                        cmd.Parameters.AddWithValue("@CARDNUM", Class_References.load_cardNumber ?? "");
-                        int nRet = cmd.ExecuteNonQuery();
+
+                        AdapterAccess_User = new OleDbDataAdapter("SELECT * FROM HIKFACE_CARDS", ConnectionAccess_User);
+                        BuilderAccess_User = new OleDbCommandBuilder(AdapterAccess_User);
+                        AdapterAccess_User.Fill(CardNoData);
                     }
-                }
-                else
-                {
-
-                    ConnectionAccess_UserExist.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Persist Security Info=False";
-                    ConnectionAccess_UserExist.Open();
-
-                    TBL_UserExist.Clear();
-                    AdapterAccess_UserExist = new OleDbDataAdapter("SELECT * FROM HIKFACE_CARDS WHERE XREF = " + Class_References.load_cardID, ConnectionAccess_UserExist);
-                    BuilderAccess_UserExist = new OleDbCommandBuilder(AdapterAccess_UserExist);
-                    AdapterAccess_UserExist.Fill(TBL_UserExist);
-
-                    int rowCount = TBL_UserExist.Rows.Count;
-                    if (rowCount > 0)
+                    catch
                     {
-                        //Check if you need to update to new card
-                        if (TBL_UserExist.Rows[0]["CARDNUM"].ToString() == Class_References.load_cardNumber)
+
+                    }
+
+                    Num_Exists = CardNoData.AsEnumerable().Any(row => row.Field<int>("XREF") == Class_References.load_cardID);
+
+                    if (Num_Exists == false)
+                    {
+                        //Insert Into table
+                        Console.WriteLine("Update new record");
+
+                        Class_References.UpdateLink_OldCardNum = Class_References.load_cardNumber;
+                        Class_References.UpdateLink_Value = "I";
+
+                        DateTime myDateTime = DateTime.Now;
+
+                        string value = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(?,'" + Class_References.load_cardID + "',?)";
+                        using (var cmd = new OleDbCommand(value, ConnectionAccess_User))
                         {
-                            //Same number. Carry on
-                            Console.WriteLine("Update net die datum");
+                            cmd.Parameters.Add("@DATE", OleDbType.Date).Value = DateTime.Now;
+                            cmd.Parameters.AddWithValue("@CARDNUM", Class_References.load_cardNumber ?? "");
+                            int nRet = cmd.ExecuteNonQuery();
+                        }
+                    }
+                    else
+                    {
 
-                            Class_References.UpdateLink_OldCardNum = TBL_UserExist.Rows[0]["CARDNUM"].ToString();
-                            Class_References.UpdateLink_AutoDel_Old = false;
-                            Class_References.UpdateLink_Value = "U";
+                        ConnectionAccess_UserExist.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Persist Security Info=False";
+                        ConnectionAccess_UserExist.Open();
 
-                            //update link with lai date
-                            string sql2 = "UPDATE HIKFACE_CARDS SET [DATE] = #" + DateTime.Now.ToString() + "# WHERE XREF = " + Class_References.load_cardID;
-                            using (var cmd = new OleDbCommand(sql2, ConnectionAccess_UserExist))
+                        TBL_UserExist.Clear();
+                        AdapterAccess_UserExist = new OleDbDataAdapter("SELECT * FROM HIKFACE_CARDS WHERE XREF = " + Class_References.load_cardID, ConnectionAccess_UserExist);
+                        BuilderAccess_UserExist = new OleDbCommandBuilder(AdapterAccess_UserExist);
+                        AdapterAccess_UserExist.Fill(TBL_UserExist);
+
+                        int rowCount = TBL_UserExist.Rows.Count;
+                        if (rowCount > 0)
+                        {
+                            //Check if you need to update to new card
+                            if (TBL_UserExist.Rows[0]["CARDNUM"].ToString() == Class_References.load_cardNumber)
                             {
-                                int nRet = cmd.ExecuteNonQuery();
+                                //Same number. Carry on
+                                Console.WriteLine("Update net die datum");
+
+                                Class_References.UpdateLink_OldCardNum = TBL_UserExist.Rows[0]["CARDNUM"].ToString();
+                                Class_References.UpdateLink_AutoDel_Old = false;
+                                Class_References.UpdateLink_Value = "U";
+
+                                //update link with lai date
+                                string sql2 = "UPDATE HIKFACE_CARDS SET [DATE] = ? WHERE XREF = " + Class_References.load_cardID;
+                                using (var cmd = new OleDbCommand(sql2, ConnectionAccess_UserExist))
+                                {
+                                    cmd.Parameters.Add("@DATE", OleDbType.Date).Value = DateTime.Now;
+                                    int nRet = cmd.ExecuteNonQuery();
+                                }
+                            }
+                            else
+                            {
+                                //New Number.
+                                Console.WriteLine("Moet nou nommer update" + Class_References.load_cardNumber);
+                                Class_References.UpdateLink_AutoDel_Old = true;
+                                Class_References.UpdateLink_OldCardNum = TBL_UserExist.Rows[0]["CARDNUM"].ToString();
                             }
                         }
-                        else
-                        {
-                            //New Number.
-                            Console.WriteLine("Moet nou nommer update" + Class_References.load_cardNumber);
-                            Class_References.UpdateLink_AutoDel_Old = true;
-                            Class_References.UpdateLink_OldCardNum = TBL_UserExist.Rows[0]["CARDNUM"].ToString();
-                        }
                     }
                 }
-
-                ConnectionAccess_User.Close();
-                ConnectionAccess_UserExist.Close();
+                finally
+                {
+                    ConnectionAccess_User.Close();
+                    ConnectionAccess_UserExist.Close();
+                }
             }
         }
 
@@ -119,17 +125,22 @@ namespace FendaRio
 
             ConnectionAccess_UpdateNo.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + filePath + ";Persist Security Info=False";
             ConnectionAccess_UpdateNo.Open();
-
-            Class_References.UpdateLink_Value = "U";
-
-            string sql2 = "UPDATE HIKFACE_CARDS SET [DATE] = #" + DateTime.Now.ToString() + "#,CARDNUM = ? WHERE XREF = " + Class_References.load_cardID;
-            using (var cmd = new OleDbCommand(sql2, ConnectionAccess_UpdateNo))
+            try
             {
-                cmd.Parameters.AddWithValue("@CARDNUM", Class_References.load_cardNumber ?? "");
-                int nRet = cmd.ExecuteNonQuery();
-            }
+                Class_References.UpdateLink_Value = "U";
 
-            ConnectionAccess_UpdateNo.Close();
+                string sql2 = "UPDATE HIKFACE_CARDS SET [DATE] = ?,CARDNUM = ? WHERE XREF = " + Class_References.load_cardID;
+                using (var cmd = new OleDbCommand(sql2, ConnectionAccess_UpdateNo))
+                {
+                    cmd.Parameters.Add("@DATE", OleDbType.Date).Value = DateTime.Now;
+                    cmd.Parameters.AddWithValue("@CARDNUM", Class_References.load_cardNumber ?? "");
+                    int nRet = cmd.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                ConnectionAccess_UpdateNo.Close();
+            }
 
             Console.WriteLine("Update Done on " + Class_References.load_cardNumber);
         }

@@ -1,6 +1,6 @@
 using System;
+using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using HttpMethod = System.Net.Http.HttpMethod;
@@ -18,11 +18,10 @@ namespace FendaRio
 
 
 
-            using (var client = new HttpClient())
+            // Digest authentication only: the password itself never crosses the network
+            var credentials = new CredentialCache { { new Uri(baseUrl), "Digest", new NetworkCredential(username, password) } };
+            using (var client = new HttpClient(new HttpClientHandler { Credentials = credentials }))
             {
-                // Add authentication (Basic Auth)
-                string authToken = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{username}:{password}"));
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", authToken);
 
                 // Construct the request body
                 string requestBody = "<UserInfoSearchCond><searchID>1</searchID><maxResults>1</maxResults></UserInfoSearchCond>";

@@ -69,6 +69,7 @@ namespace FendaRio
         public static string ipEndPoint = "nothing";
 
         private static OleDbConnection OLEConnection_SW3Bio = new OleDbConnection();
+        private static readonly object EventLock = new object();
 
         public static void MainListner()
         {
@@ -102,7 +103,7 @@ namespace FendaRio
             }
             catch
             {
-                if(ipEndPoint.ToString() == listner.LocalEndpoint.ToString())
+                if(listner != null && ipEndPoint.ToString() == listner.LocalEndpoint.ToString())
                 {
                     return;
                 }
@@ -136,7 +137,8 @@ namespace FendaRio
 
         public static void HandleDeivce(Object obj)
         {
-            client = (TcpClient)obj;
+            // Each device's thread keeps its own client
+            TcpClient client = (TcpClient)obj;
             var stream = client.GetStream();
             string imei = null;
             Byte[] bytes = new Byte[512];
@@ -147,8 +149,12 @@ namespace FendaRio
                 while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                 {
                     imei = Encoding.Default.GetString(bytes, 0, i);
-                    EventData = imei;
-                    Convert_Data();
+                    // One message at a time through the shared event fields
+                    lock (EventLock)
+                    {
+                        EventData = imei;
+                        Convert_Data();
+                    }
                 }
                 stream.Close();
                 client.Close();
@@ -375,24 +381,29 @@ namespace FendaRio
             string Path = curFile + "\\database\\card.mdb";
             OLEConnection_UpdateCARD.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path + ";Persist Security Info=False";
             OLEConnection_UpdateCARD.Open();
-
-            string updateRecords = "UPDATE CARD_DATA SET [NAME] = ?, [FIRST_NAMES] = ?, [CARD_NUM] = ?" +
-                ", [STATUS] = ?, [AREA_GRP] = ?, [CM_PHOTO] = ? WHERE REFERENCE = ?";
-
-            using (OleDbCommand cmd = new OleDbCommand(updateRecords, OLEConnection_UpdateCARD))
+            try
             {
-                cmd.Parameters.AddWithValue("@NAME", USER_NAME ?? string.Empty);
-                cmd.Parameters.AddWithValue("@FIRST_NAMES", USER_FIRST_NAMES ?? string.Empty);
-                cmd.Parameters.AddWithValue("@CARD_NUM", USER_CARD_NUM ?? string.Empty);
-                cmd.Parameters.AddWithValue("@STATUS", USER_STATUS);
-                cmd.Parameters.AddWithValue("@AREA_GRP", USER_AREA_GRP);
-                cmd.Parameters.AddWithValue("@CM_PHOTO", USER_CM_PHOTO ?? string.Empty);
-                cmd.Parameters.AddWithValue("@REFERENCE", USER_REFERENCE);
-                cmd.ExecuteNonQuery();
-            }
+                string updateRecords = "UPDATE CARD_DATA SET [NAME] = ?, [FIRST_NAMES] = ?, [CARD_NUM] = ?" +
+                    ", [STATUS] = ?, [AREA_GRP] = ?, [CM_PHOTO] = ? WHERE REFERENCE = ?";
 
-            Console.WriteLine("Update Done");
-            OLEConnection_UpdateCARD.Close();
+                using (OleDbCommand cmd = new OleDbCommand(updateRecords, OLEConnection_UpdateCARD))
+                {
+                    cmd.Parameters.AddWithValue("@NAME", USER_NAME ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@FIRST_NAMES", USER_FIRST_NAMES ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@CARD_NUM", USER_CARD_NUM ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@STATUS", USER_STATUS);
+                    cmd.Parameters.AddWithValue("@AREA_GRP", USER_AREA_GRP);
+                    cmd.Parameters.AddWithValue("@CM_PHOTO", USER_CM_PHOTO ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@REFERENCE", USER_REFERENCE);
+                    cmd.ExecuteNonQuery();
+                }
+
+                Console.WriteLine("Update Done");
+            }
+            finally
+            {
+                OLEConnection_UpdateCARD.Close();
+            }
         }
 
         public static void Load_DBUser_Info()
@@ -402,19 +413,23 @@ namespace FendaRio
                 string curFile = Class_References.DB_Softwin3Path + "\\database\\card.mdb";
                 OLEConnection_DBUser.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source='" + curFile + "';Persist Security Info=False";
                 OLEConnection_DBUser.Open();
-
-                TBL_DBUser.Clear();
-                Adapter_DBUser = new OleDbDataAdapter("SELECT * FROM CARD_DATA WHERE REFERENCE = ?", OLEConnection_DBUser);
-                Adapter_DBUser.SelectCommand.Parameters.AddWithValue("@REFERENCE", Convert.ToInt32(Class_References.User_Xref));
-                Adapter_DBUser.Fill(TBL_DBUser);
-                Class_References.AllReaders_load_cardNumber = TBL_DBUser.Rows[0]["CARD_NUM"].ToString();
-                Class_References.AllReaders_load_cardID = Convert.ToInt32(TBL_DBUser.Rows[0]["REFERENCE"]);
-                Class_References.AllReaders_load_cardname = TBL_DBUser.Rows[0]["NAME"].ToString();
-                Class_References.AllReaders_load_Photo = TBL_DBUser.Rows[0]["CM_PHOTO"].ToString();
-                Class_References.Update_AG = USER_AREA_GRP.ToString();
-                Class_References.Update_stat = USER_STATUS.ToString();
-
-                OLEConnection_DBUser.Close();
+                try
+                {
+                    TBL_DBUser.Clear();
+                    Adapter_DBUser = new OleDbDataAdapter("SELECT * FROM CARD_DATA WHERE REFERENCE = ?", OLEConnection_DBUser);
+                    Adapter_DBUser.SelectCommand.Parameters.AddWithValue("@REFERENCE", Convert.ToInt32(Class_References.User_Xref));
+                    Adapter_DBUser.Fill(TBL_DBUser);
+                    Class_References.AllReaders_load_cardNumber = TBL_DBUser.Rows[0]["CARD_NUM"].ToString();
+                    Class_References.AllReaders_load_cardID = Convert.ToInt32(TBL_DBUser.Rows[0]["REFERENCE"]);
+                    Class_References.AllReaders_load_cardname = TBL_DBUser.Rows[0]["NAME"].ToString();
+                    Class_References.AllReaders_load_Photo = TBL_DBUser.Rows[0]["CM_PHOTO"].ToString();
+                    Class_References.Update_AG = USER_AREA_GRP.ToString();
+                    Class_References.Update_stat = USER_STATUS.ToString();
+                }
+                finally
+                {
+                    OLEConnection_DBUser.Close();
+                }
 
                 Class_References.SendUsertoAll = true;
             }
@@ -514,19 +529,24 @@ namespace FendaRio
             string curFile = Class_References.DB_Softwin3Path + "\\database\\card.mdb";
             OLEConnection_SW3Bio.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + curFile + ";Persist Security Info=False";
             OLEConnection_SW3Bio.Open();
-
-            string HikTeplet = AppDomain.CurrentDomain.BaseDirectory + "HIKtemplet.tmp";
-            byte[] bytes = Encoding.ASCII.GetBytes("Hikvision Templet");
-
-            string Insert_Query = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '" + bytes + "' WHERE REFERENCE = ?";
-
-            using (OleDbCommand cmd = new OleDbCommand(Insert_Query, OLEConnection_SW3Bio))
+            try
             {
-                cmd.Parameters.AddWithValue("@REFERENCE", Convert.ToInt32(Class_References.User_Xref));
-                cmd.ExecuteNonQuery();
-            }
+                string HikTeplet = AppDomain.CurrentDomain.BaseDirectory + "HIKtemplet.tmp";
+                byte[] bytes = Encoding.ASCII.GetBytes("Hikvision Templet");
 
-            OLEConnection_SW3Bio.Close();
+                string Insert_Query = "UPDATE FP_CARDS SET [WAVETEMPLATE] = ? WHERE REFERENCE = ?";
+
+                using (OleDbCommand cmd = new OleDbCommand(Insert_Query, OLEConnection_SW3Bio))
+                {
+                    cmd.Parameters.AddWithValue("@WAVETEMPLATE", bytes);
+                    cmd.Parameters.AddWithValue("@REFERENCE", Convert.ToInt32(Class_References.User_Xref));
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                OLEConnection_SW3Bio.Close();
+            }
 
             System.Threading.Thread.Sleep(100);
             UpdateRam_SW3ExtLink();

@@ -10,15 +10,16 @@ namespace FendaRio
         {
             uint NET_DVR_SET_TIMECFG = 119;  // Operation code for setting device time
 
-            // Create NET_DVR_TIME structure to set the device time
+            // Create NET_DVR_TIME structure to set the device time, all fields from one reading of the clock
+            DateTime now = DateTime.Now;
             CHCNetSDK2.NET_DVR_TIME deviceTime = new CHCNetSDK2.NET_DVR_TIME
             {
-                dwYear = (uint)DateTime.Now.Year,
-                dwMonth = (uint)DateTime.Now.Month,
-                dwDay = (uint)DateTime.Now.Day,
-                dwHour = (uint)DateTime.Now.Hour,
-                dwMinute = (uint)DateTime.Now.Minute,
-                dwSecond = (uint)DateTime.Now.Second
+                dwYear = (uint)now.Year,
+                dwMonth = (uint)now.Month,
+                dwDay = (uint)now.Day,
+                dwHour = (uint)now.Hour,
+                dwMinute = (uint)now.Minute,
+                dwSecond = (uint)now.Second
             };
 
             // Convert NET_DVR_TIME structure to IntPtr
@@ -61,6 +62,11 @@ namespace FendaRio
                     // Logout from current session if already logged in
                     CHCNetSDK2.NET_DVR_Logout(Class_References.m_UserID);
                 }
+
+                // Log in to this address, so that its device gets the time
+                CHCNetSDK2.NET_DVR_DEVICEINFO_V30 deviceInfo = new CHCNetSDK2.NET_DVR_DEVICEINFO_V30();
+                Int16.TryParse(Class_References.hik_port, out short port);
+                Class_References.m_UserID = CHCNetSDK2.NET_DVR_Login_V30(ip, port, "admin", Class_References.DevicePW, ref deviceInfo);
 
                 DateTime now = DateTime.Now;
 

@@ -275,8 +275,8 @@ namespace FendaRio
                         try
                         {
                             int index = countrows;
-                            int rowCount = DataGrid_Readers.Items.Count;
-                            var ListviewRow = (object)DataGrid_Readers.Items[index];
+                            int rowCount = this.Dispatcher.Invoke(() => DataGrid_Readers.Items.Count);
+                            var ListviewRow = this.Dispatcher.Invoke(() => DataGrid_Readers.Items[index]);
                             var list = ListviewRow as List<MyDataObject>;
                             list[0].STATUS = "On-Line";
 
@@ -287,8 +287,8 @@ namespace FendaRio
                             try
                             {
                                 int index = countrows;
-                                int rowCount = DataGrid_Readers.Items.Count;
-                                var ListviewRow = (object)DataGrid_Readers.Items[index - 1];
+                                int rowCount = this.Dispatcher.Invoke(() => DataGrid_Readers.Items.Count);
+                                var ListviewRow = this.Dispatcher.Invoke(() => DataGrid_Readers.Items[index - 1]);
                                 var list = ListviewRow as List<MyDataObject>;
                                 list[0].STATUS = "Off-Line";
                             }
@@ -301,8 +301,8 @@ namespace FendaRio
                     else
                     {
                         int index = countrows;
-                        int rowCount = DataGrid_Readers.Items.Count;
-                        var ListviewRow = (object)DataGrid_Readers.Items[index];
+                        int rowCount = this.Dispatcher.Invoke(() => DataGrid_Readers.Items.Count);
+                        var ListviewRow = this.Dispatcher.Invoke(() => DataGrid_Readers.Items[index]);
                         var list = ListviewRow as List<MyDataObject>;
                         list[0].STATUS = "Off-Line";
                     }
@@ -797,8 +797,11 @@ namespace FendaRio
                 TBL_LoadUsers.Rows[index]["CM_PHOTO"] = Class_References.Update_PhotoPath;
 				TBL_LoadUsers.Rows[index]["AREA_GRP"] = Class_References.Update_AG;
 				TBL_LoadUsers.Rows[index]["STATUS"] = Class_References.Update_stat;
-                TBL_SW3cardDB.Rows[index]["PHOTO"] = Convert.ToUInt32(Class_References.Update_PhotoQuality);
-				TBL_SW3cardDB.Rows[index]["PH_CELL"] = Class_References.Update_Spare;
+                if (TBL_LoadUsers.Columns.Contains("PHOTO"))
+                {
+                    TBL_LoadUsers.Rows[index]["PHOTO"] = Convert.ToUInt32(Class_References.Update_PhotoQuality);
+                    TBL_LoadUsers.Rows[index]["PH_CELL"] = Class_References.Update_Spare;
+                }
 			}
         }
 
@@ -1415,6 +1418,7 @@ namespace FendaRio
                 else if (dwState == (int)NetSDK.NET_SDK_CONFIG_STATUS.NET_SDK_CONFIG_STATUS_FAILED)
                 {
                     MessageBox.Show("NET_DVR_DEL_CARD fail error: " + NetSDK.NET_DVR_GetLastError());
+                    break;
                 }
                 else if (dwState == (int)NetSDK.NET_SDK_CONFIG_STATUS.NET_SDK_CONFIG_STATUS_SUCCESS)
                 {
@@ -1451,7 +1455,16 @@ namespace FendaRio
 
         public void DelSingelUser()
         {
-            Class_HIKFace.DelSingelUser();
+            if (!Class_HIKFace.DelSingelUser())
+            {
+                this.Dispatcher.Invoke(() =>
+                {
+                    Class_References.Act_DT = DateTime.Now.ToString();
+                    Class_References.Act_Description = "Error removing " + NoToDelete + " from " + txt_ReaderName.Text + " Please try again";
+                }, System.Windows.Threading.DispatcherPriority.Background);
+                Show_Activity();
+                return;
+            }
             this.Dispatcher.Invoke(() =>
             {
                 Class_References.Act_DT = DateTime.Now.ToString();
@@ -1550,7 +1563,7 @@ namespace FendaRio
 
         private void Trigger_CleanFacialReader()
         {
-            int curRef = 0;
+            int curRef = -1;
             count = 0;
             foreach (DataRow dr in TBL_SW3fpDB.Rows)
             {
@@ -1560,6 +1573,10 @@ namespace FendaRio
                     break;
                 }
                 count++;
+            }
+            if (curRef < 0)
+            {
+                return;
             }
 
             this.Dispatcher.Invoke(async () =>
@@ -1687,17 +1704,24 @@ namespace FendaRio
             struOutputParam.lpStatusBuffer = Marshal.AllocHGlobal(16384);
             struOutputParam.dwStatusSize = 16384;
 
-            if (!NetSDK.NET_DVR_STDXMLConfig(Class_References.m_UserID, ref struInputParam, ref struOutputParam))
+            bool cleared = NetSDK.NET_DVR_STDXMLConfig(Class_References.m_UserID, ref struInputParam, ref struOutputParam);
+            if (!cleared)
             {
                 Console.WriteLine(NetSDK.NET_DVR_GetLastError());
             }
 
-            string strResult = Marshal.PtrToStringAnsi(struOutputParam.lpOutBuffer);
+            string strResult = cleared ? Marshal.PtrToStringAnsi(struOutputParam.lpOutBuffer) : "";
             Marshal.FreeHGlobal(struInputParam.lpRequestUrl);
             Marshal.FreeHGlobal(struOutputParam.lpOutBuffer);
             Marshal.FreeHGlobal(struOutputParam.lpStatusBuffer);
 
-
+            if (!cleared)
+            {
+                Class_References.Act_DT = DateTime.Now.ToString();
+                Class_References.Act_Description = "Error clearing users from " + Class_References.CurrentReaderName + " Please try again";
+                Show_Activity();
+                return;
+            }
 
             Class_References.Act_DT = DateTime.Now.ToString();
             Class_References.Act_Description = "Successfully cleared users from " + Class_References.CurrentReaderName;

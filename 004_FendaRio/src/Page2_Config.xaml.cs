@@ -156,40 +156,43 @@ namespace FendaRio
                 string ConStr = "Server=" + Class_References.DB_SQLInstanceName + ";Database=DB_SOLNOVAN_DATA;Uid=SOLNOVAN;Pwd=<password>;Connect Timeout=10;User Instance=false;";
                 ConnectionSQL_Reader.ConnectionString = ConStr;
                 ConnectionSQL_Reader.Open();
+                try
+                {
+                    // Clearing first keeps rows from an earlier load from piling up in the shared
+                    // table.
+                    TBL_Reader.Clear();
 
-                // Clearing first keeps rows from an earlier load from piling up in the shared
-                // table.
-                TBL_Reader.Clear();
+                    AdapterSQL_Reader = new SqlDataAdapter("SELECT DISTINCT REFERENCE, NAME FROM READER_STATUS", ConnectionSQL_Reader);
+                    BuilderSQL_Reader = new SqlCommandBuilder(AdapterSQL_Reader);
 
-                AdapterSQL_Reader = new SqlDataAdapter("SELECT DISTINCT REFERENCE, NAME FROM READER_STATUS", ConnectionSQL_Reader);
-                BuilderSQL_Reader = new SqlCommandBuilder(AdapterSQL_Reader);
+                    AdapterSQL_Reader.Fill(TBL_Reader);
 
-                AdapterSQL_Reader.Fill(TBL_Reader);
-
-                cmb_VirtualReaders.ItemsSource = TBL_Reader.DefaultView;
-                // Column 1 is NAME. It serves as both display text and SelectedValue, so
-                // Virtual_Readername holds the reader name, not REFERENCE.
-                cmb_VirtualReaders.DisplayMemberPath = TBL_Reader.Columns[1].ToString();
-                cmb_VirtualReaders.SelectedValuePath = TBL_Reader.Columns[1].ToString();
+                    cmb_VirtualReaders.ItemsSource = TBL_Reader.DefaultView;
+                    // Column 1 is NAME. It serves as both display text and SelectedValue, so
+                    // Virtual_Readername holds the reader name, not REFERENCE.
+                    cmb_VirtualReaders.DisplayMemberPath = TBL_Reader.Columns[1].ToString();
+                    cmb_VirtualReaders.SelectedValuePath = TBL_Reader.Columns[1].ToString();
                     
-                // The stored value is a row index into this query's result, not a REFERENCE. If
-                // the rows change order or count, the saved index may point at another reader or
-                // lie out of range.
-                if (Class_References.Virtual_ReaderRef != 0)
-                {
-                    cmb_VirtualReaders.SelectedIndex = Class_References.Virtual_ReaderRef;
-                }
-                else
-                {
-                    cmb_VirtualReaders.SelectedIndex = 0;
-                }
+                    // The stored value is a row index into this query's result, not a REFERENCE. If
+                    // the rows change order, the saved index may point at another reader; one out of
+                    // range selects the first row.
+                    if (Class_References.Virtual_ReaderRef != 0 && Class_References.Virtual_ReaderRef < TBL_Reader.Rows.Count)
+                    {
+                        cmb_VirtualReaders.SelectedIndex = Class_References.Virtual_ReaderRef;
+                    }
+                    else
+                    {
+                        cmb_VirtualReaders.SelectedIndex = 0;
+                    }
 
-                Class_References.Virtual_ReaderRef = cmb_VirtualReaders.SelectedIndex;
-                // SelectedValue is null when the table has no rows, so ToString would throw on an
-                // empty READER_STATUS.
-                Class_References.Virtual_Readername = cmb_VirtualReaders.SelectedValue.ToString();
-
-                ConnectionSQL_Reader.Close();
+                    Class_References.Virtual_ReaderRef = cmb_VirtualReaders.SelectedIndex;
+                    // SelectedValue is null when the table has no rows, which gives an empty name.
+                    Class_References.Virtual_Readername = Convert.ToString(cmb_VirtualReaders.SelectedValue);
+                }
+                finally
+                {
+                    ConnectionSQL_Reader.Close();
+                }
             }
             else
             {
@@ -203,30 +206,34 @@ namespace FendaRio
                     // as 32-bit.
                     OLEConnection_Reader.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + szsw3Path + ";Persist Security Info=False";
                     OLEConnection_Reader.Open();
-
-                    TBL_Reader.Clear();
-                    Adapter_Reader = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, NAME FROM READER_STATUS", OLEConnection_Reader);
-                    Builder_Reader = new OleDbCommandBuilder(Adapter_Reader);
-
-                    Adapter_Reader.Fill(TBL_Reader);
-
-                    cmb_VirtualReaders.ItemsSource = TBL_Reader.DefaultView;
-                    cmb_VirtualReaders.DisplayMemberPath = TBL_Reader.Columns[1].ToString();
-                    cmb_VirtualReaders.SelectedValuePath = TBL_Reader.Columns[1].ToString();
-
-                    if (Class_References.Virtual_ReaderRef != 0)
+                    try
                     {
-                        cmb_VirtualReaders.SelectedIndex = Class_References.Virtual_ReaderRef;
-                    }
-                    else
-                    {
-                        cmb_VirtualReaders.SelectedIndex = 0;
-                    }
+                        TBL_Reader.Clear();
+                        Adapter_Reader = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, NAME FROM READER_STATUS", OLEConnection_Reader);
+                        Builder_Reader = new OleDbCommandBuilder(Adapter_Reader);
+
+                        Adapter_Reader.Fill(TBL_Reader);
+
+                        cmb_VirtualReaders.ItemsSource = TBL_Reader.DefaultView;
+                        cmb_VirtualReaders.DisplayMemberPath = TBL_Reader.Columns[1].ToString();
+                        cmb_VirtualReaders.SelectedValuePath = TBL_Reader.Columns[1].ToString();
+
+                        if (Class_References.Virtual_ReaderRef != 0 && Class_References.Virtual_ReaderRef < TBL_Reader.Rows.Count)
+                        {
+                            cmb_VirtualReaders.SelectedIndex = Class_References.Virtual_ReaderRef;
+                        }
+                        else
+                        {
+                            cmb_VirtualReaders.SelectedIndex = 0;
+                        }
                     
-                    Class_References.Virtual_ReaderRef = cmb_VirtualReaders.SelectedIndex;
-                    Class_References.Virtual_Readername = cmb_VirtualReaders.SelectedValue.ToString();
-
-                    OLEConnection_Reader.Close();
+                        Class_References.Virtual_ReaderRef = cmb_VirtualReaders.SelectedIndex;
+                        Class_References.Virtual_Readername = Convert.ToString(cmb_VirtualReaders.SelectedValue);
+                    }
+                    finally
+                    {
+                        OLEConnection_Reader.Close();
+                    }
                 }
                 else
                 {
@@ -236,12 +243,11 @@ namespace FendaRio
         }
 
         /// <summary>
-        /// Only indexes above 0 are stored. Choosing the first row changes nothing in memory or in
-        /// the registry, and the previously saved index is kept.
+        /// Every chosen row is stored; an empty selection (-1) changes nothing.
         /// </summary>
         private void cmb_VirualReaders_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cmb_VirtualReaders.SelectedIndex > 0)
+            if (cmb_VirtualReaders.SelectedIndex >= 0)
             {
                 Class_References.Virtual_ReaderRef = cmb_VirtualReaders.SelectedIndex;
                 Class_References.Virtual_Readername = cmb_VirtualReaders.SelectedValue.ToString();

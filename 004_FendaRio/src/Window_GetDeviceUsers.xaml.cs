@@ -111,11 +111,15 @@ namespace FendaRio
             struOutput.lpStatusBuffer = Marshal.AllocHGlobal((Int32)len);
             struOutput.dwStatusSize = len;
 
-            // A failed call is only written to the console, and the reply buffer is still read
-            // afterwards.
+            // A failed call is written to the console and its reply buffer is not read.
             if (!NetSDK.NET_DVR_STDXMLConfig(Class_References.m_UserID, ref struInput, ref struOutput))
             {
                 Console.WriteLine(NetSDK.NET_DVR_GetLastError());
+                Marshal.FreeHGlobal(struInput.lpRequestUrl);
+                Marshal.FreeHGlobal(struInput.lpInBuffer);
+                Marshal.FreeHGlobal(struOutput.lpOutBuffer);
+                Marshal.FreeHGlobal(struOutput.lpStatusBuffer);
+                return;
             }
 
             string strResult2 = Marshal.PtrToStringAnsi(struOutput.lpOutBuffer);
@@ -139,9 +143,8 @@ namespace FendaRio
             {
                 string EmployeeNo = "employeeNo";
                 string FaceCount = "numOfFace"; //End of user string
-                // Each inner list gets values in order of the lines seen: employeeNo, then name
-                // and numOfCard, then numOfFace. The display loop below reads indexes 0 to 3 and
-                // needs all four present.
+                // Each inner list holds employeeNo, name, numOfCard and numOfFace at indexes 0 to 3,
+                // whatever order the lines come in; a missing line leaves its default.
                 List<List<string>> Users = new List<List<string>>();
                 List<string> MyUser = null;
 
@@ -154,15 +157,15 @@ namespace FendaRio
                         // the first colon, so a value that itself holds a colon is cut short.
                         if (line.ToString().Contains(EmployeeNo))
                         {
-                            MyUser = new List<string>();
+                            MyUser = new List<string> { "", "", "No", "No" };
                             Users.Add(MyUser);
                             line = Regex.Replace(line, @"[^\x20-\x7F]", ""); // keep only printable ASCII characters
                             var oldValue = line;
                             var newValue = oldValue.Replace("\"", "");
                             var spliterfile = newValue.Split(':');
-                            MyUser.Add(spliterfile[1].Replace(",", ""));
+                            MyUser[0] = spliterfile[1].Replace(",", "");
                         }
-                        else if (line.ToString().Contains(FaceCount)) //End of user
+                        else if (MyUser != null && line.ToString().Contains(FaceCount)) //End of user
                         {
                             line = Regex.Replace(line, @"[^\x20-\x7F]", ""); 
                             var oldValue = line;
@@ -172,37 +175,28 @@ namespace FendaRio
                             // 21 do as well, but 2 gives No.
                             if (spliterfile[1].Contains("1"))
                             {
-                                MyUser.Add("Yes");
-                            }
-                            else
-                            {
-                                MyUser.Add("No");
+                                MyUser[3] = "Yes";
                             }
                             MyUser = null;
                         }
                         else if (MyUser != null)
                         {
-                            // These checks are substring matches, so any key that contains "name"
-                            // also passes here.
+                            // Only the keys name and numOfCard themselves fill their fields.
                             if (line.ToString().Contains("name") || line.ToString().Contains("numOfCard"))
                             {
                                 line = Regex.Replace(line, @"[^\x20-\x7F]", ""); // keep only printable ASCII characters
                                 var oldValue = line;
                                 var newValue = oldValue.Replace("\"", "");
                                 var spliterfile = newValue.Split(':');
-                                if (spliterfile[0].Contains("name"))
+                                if (spliterfile[0].Trim() == "name")
                                 {
-                                    MyUser.Add(spliterfile[1].Replace(",", ""));
+                                    MyUser[1] = spliterfile[1].Replace(",", "");
                                 }
-                                else
+                                else if (spliterfile[0].Trim() == "numOfCard")
                                 {
                                     if (spliterfile[1].Contains("1")) //numOfCard
                                     {
-                                        MyUser.Add("Yes");
-                                    }
-                                    else
-                                    {
-                                        MyUser.Add("No");
+                                        MyUser[2] = "Yes";
                                     }
                                 }
                             }

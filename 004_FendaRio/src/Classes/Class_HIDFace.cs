@@ -127,7 +127,7 @@ namespace FendaRio.Classes {
 
             byte[] imageBytes = File.ReadAllBytes(Class_References.load_Photo);
 
-            var httpClient = new System.Net.Http.HttpClient();
+            var httpClient = _http;
             var content = new System.Net.Http.ByteArrayContent(imageBytes);
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/octet-stream");
 
@@ -151,13 +151,15 @@ namespace FendaRio.Classes {
 
             string url = $"http://{Class_References.CurrentIP}/user_get_image.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
 
-            var httpClient = new System.Net.Http.HttpClient();
-            httpClient.DefaultRequestHeaders.Accept.Clear();
-            httpClient.DefaultRequestHeaders.Accept.Add(
-                new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("image/jpeg"));
+            using (var httpClient = new System.Net.Http.HttpClient())
+            {
+                httpClient.DefaultRequestHeaders.Accept.Clear();
+                httpClient.DefaultRequestHeaders.Accept.Add(
+                    new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("image/jpeg"));
 
-            // 1. Get raw bytes directly
-            photobytes = await httpClient.GetByteArrayAsync(url);
+                // 1. Get raw bytes directly
+                photobytes = await httpClient.GetByteArrayAsync(url);
+            }
             savefile();
         }
 
@@ -170,7 +172,7 @@ namespace FendaRio.Classes {
                 throw new InvalidOperationException("Session not initialized");
 
             string url = $"http://{Class_References.CurrentIP}/user_list_images.fcgi?user_id=10&session=" + Uri.EscapeDataString(_session);
-            var httpClient = new System.Net.Http.HttpClient();
+            var httpClient = _http;
             var content = new System.Net.Http.StringContent(string.Empty);
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
@@ -188,7 +190,7 @@ namespace FendaRio.Classes {
 
             string url = $"http://{Class_References.CurrentIP}/system_information.fcgi?session=" + Uri.EscapeDataString(_session);
 
-            var httpClient = new System.Net.Http.HttpClient();
+            var httpClient = _http;
             var content = new System.Net.Http.StringContent(string.Empty);
             content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
@@ -316,7 +318,7 @@ namespace FendaRio.Classes {
     public static class Class_HIKFace {
 
 
-        public static void DelSingelUser() {
+        public static bool DelSingelUser() {
 
             string ids = Class_References.load_cardID.ToString();
 
@@ -359,13 +361,14 @@ namespace FendaRio.Classes {
             Console.WriteLine(err);
             }
 
-            string jsonResponse = Marshal.PtrToStringAnsi(output.lpOutBuffer);
+            string jsonResponse = success ? Marshal.PtrToStringAnsi(output.lpOutBuffer) : "";
 
             // 7) Cleanup
             Marshal.FreeHGlobal(input.lpRequestUrl);
             Marshal.FreeHGlobal(input.lpInBuffer);
             Marshal.FreeHGlobal(output.lpOutBuffer);
             Marshal.FreeHGlobal(output.lpStatusBuffer);
+            return success;
         }
 
 
