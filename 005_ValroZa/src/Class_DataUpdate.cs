@@ -493,11 +493,10 @@ namespace ValroZa
                 byte[] byteArray = Encoding.ASCII.GetBytes("Hikvision Templet");
                 // The IS NULL condition leaves cells that already hold a value untouched, so
                 // running this again changes no filled rows.
-                string query2 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '" + byteArray +
-                    "' WHERE REFERENCE > 0 AND [WAVETEMPLATE] IS NULL";
+                string query2 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = ? WHERE REFERENCE > 0 AND [WAVETEMPLATE] IS NULL";
                 using (OleDbCommand cmd2 = new OleDbCommand(query2, OLEConnectionAccess_SW3BioTemplet))
                 {
-
+                    cmd2.Parameters.AddWithValue("@TEMPLET", byteArray);
                     cmd2.ExecuteNonQuery();
                 }
                 OLEConnectionAccess_SW3BioTemplet.Close();
@@ -534,17 +533,17 @@ namespace ValroZa
             SQLConnection_SW3BioTemplet.Open();
 
             byte[] byteArray = Encoding.ASCII.GetBytes("Hikvision Templet"); 
-            string query1 = "UPDATE FP_CARDS SET [FINGER2] = '" + byteArray +
-                "' WHERE REFERENCE > 0";
+            string query1 = "UPDATE FP_CARDS SET [FINGER2] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd1 = new SqlCommand(query1, SQLConnection_SW3BioTemplet))
             {
+                cmd1.Parameters.AddWithValue("@TEMPLET", byteArray);
                 cmd1.ExecuteNonQuery();
             }
 
-            string query2 = "UPDATE FP_CARDS SET [FINGER2_2] = '" + byteArray+
-                "' WHERE REFERENCE > 0";
+            string query2 = "UPDATE FP_CARDS SET [FINGER2_2] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd2 = new SqlCommand(query2, SQLConnection_SW3BioTemplet))
             {
+                cmd2.Parameters.AddWithValue("@TEMPLET", byteArray);
                 cmd2.ExecuteNonQuery();
             }
 
@@ -555,24 +554,24 @@ namespace ValroZa
                 cmd3.ExecuteNonQuery();
             }
 
-            string query4 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '" + byteArray +
-                "' WHERE REFERENCE > 0";
+            string query4 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd4 = new SqlCommand(query4, SQLConnection_SW3BioTemplet))
             {
+                cmd4.Parameters.AddWithValue("@TEMPLET", byteArray);
                 cmd4.ExecuteNonQuery();
             }
 
-            string query5 = "UPDATE FP_CARDS SET [PALMTEMPLATE] = '" + byteArray +
-                "' WHERE REFERENCE > 0";
+            string query5 = "UPDATE FP_CARDS SET [PALMTEMPLATE] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd5 = new SqlCommand(query5, SQLConnection_SW3BioTemplet))
             {
+                cmd5.Parameters.AddWithValue("@TEMPLET", byteArray);
                 cmd5.ExecuteNonQuery();
             }
 
-            string query6 = "UPDATE FP_CARDS SET [FVP_1] = '" + byteArray +
-                "' WHERE REFERENCE > 0";
+            string query6 = "UPDATE FP_CARDS SET [FVP_1] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd6 = new SqlCommand(query6, SQLConnection_SW3BioTemplet))
             {
+                cmd6.Parameters.AddWithValue("@TEMPLET", byteArray);
                 cmd6.ExecuteNonQuery();
             }
             SQLConnection_SW3BioTemplet.Close();
@@ -830,11 +829,12 @@ namespace ValroZa
 
                 AdapterAccess_SW3_Config = new OleDbDataAdapter("SELECT * FROM EXT_DATA", ConnectionAccess_SW3_Config);
                 BuilderAccess_SW3_Config = new OleDbCommandBuilder(AdapterAccess_SW3_Config);
+                TBL_SW3_Config.Clear();
                 AdapterAccess_SW3_Config.Fill(TBL_SW3_Config);
 
 
-                // TBL_SW3_Config is cleared only in the reload step further down. So the count
-                // here also includes rows kept in memory from any earlier call.
+                // TBL_SW3_Config is cleared before the fill, so the count here is only what the
+                // recreated table holds.
                 int rowcount = TBL_SW3_Config.Rows.Count;
 
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
@@ -28,6 +30,32 @@ namespace ValroZa
         static DataTable TBL_SQLDB = new DataTable();
         static SqlDataAdapter Adapter_SQLDB = new SqlDataAdapter();
         static SqlCommandBuilder Builder_SQLDB = new SqlCommandBuilder();
+        /// <summary>
+        /// The rows for the given names, in that order: a row whose column already holds the name
+        /// keeps it, and a missing name takes the next free row (freeFilter), lowest reference first.
+        /// </summary>
+        internal static DataRow[] RowsByName(DataTable table, string column, string freeFilter, params string[] names)
+        {
+            List<DataRow> free = table.Select(freeFilter, "REFERENCE").Where(r => !names.Contains(r[column].ToString())).ToList();
+            DataRow[] rows = new DataRow[names.Length];
+            int next = 0;
+            for (int i = 0; i < names.Length; i++)
+            {
+                rows[i] = table.Select().FirstOrDefault(r => r[column].ToString() == names[i]) ?? free[next++];
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// The EVENT rows for Add, Remove, DB Download and DB Clean of this workstation; the untagged
+        /// rows (EV_ALGO IS NULL) fill the roles still missing.
+        /// </summary>
+        internal static DataRow[] EventRows(DataTable events)
+        {
+            return RowsByName(events, "EV_NAME", "EV_ALGO IS NULL", "Face Add-" + Class_References.PC_Name, "Face Remove-" + Class_References.PC_Name,
+                "Face DB Download-" + Class_References.PC_Name, "Face DB Clean-" + Class_References.PC_Name);
+        }
+
         /// <summary>
         /// Claims four EVENT rows for this workstation and tags them EV-510 to EV-516. On a first
         /// run the rows come from the untagged pool (EV_ALGO IS NULL). On later runs the query
@@ -59,21 +87,21 @@ namespace ValroZa
                 Builder_AccessDB = new OleDbCommandBuilder(Adapter_AccessDB);
                 Adapter_AccessDB.Fill(TBL_AccessDB);
 
-                // At least four rows must come back, or Rows[3] throws and nothing is saved. The
-                // names are handed out by row position, not by matching the existing name. The row
-                // at index 0 always becomes "Face Add", whichever row it was.
-                Class_References.Event_Ref_510 = Convert.ToInt32(TBL_AccessDB.Rows[0]["REFERENCE"]);
-                TBL_AccessDB.Rows[0]["EV_NAME"] = "Face Add-" + Class_References.PC_Name;
-                TBL_AccessDB.Rows[0]["EV_ALGO"] = "EV-510";
-                Class_References.Event_Ref_512 = Convert.ToInt32(TBL_AccessDB.Rows[1]["REFERENCE"]);
-                TBL_AccessDB.Rows[1]["EV_NAME"] = "Face Remove-" + Class_References.PC_Name;
-                TBL_AccessDB.Rows[1]["EV_ALGO"] = "EV-512";
-                Class_References.Event_Ref_514 = Convert.ToInt32(TBL_AccessDB.Rows[2]["REFERENCE"]);
-                TBL_AccessDB.Rows[2]["EV_NAME"] = "Face DB Download-" + Class_References.PC_Name;
-                TBL_AccessDB.Rows[2]["EV_ALGO"] = "EV-514";
-                Class_References.Event_Ref_516 = Convert.ToInt32(TBL_AccessDB.Rows[3]["REFERENCE"]);
-                TBL_AccessDB.Rows[3]["EV_NAME"] = "Face DB Clean-" + Class_References.PC_Name;
-                TBL_AccessDB.Rows[3]["EV_ALGO"] = "EV-516";
+                // At least four rows must come back, or nothing is saved. A row keeps the role
+                // whose name it has; the untagged rows fill the roles still missing.
+                DataRow[] rows = EventRows(TBL_AccessDB);
+                Class_References.Event_Ref_510 = Convert.ToInt32(rows[0]["REFERENCE"]);
+                rows[0]["EV_NAME"] = "Face Add-" + Class_References.PC_Name;
+                rows[0]["EV_ALGO"] = "EV-510";
+                Class_References.Event_Ref_512 = Convert.ToInt32(rows[1]["REFERENCE"]);
+                rows[1]["EV_NAME"] = "Face Remove-" + Class_References.PC_Name;
+                rows[1]["EV_ALGO"] = "EV-512";
+                Class_References.Event_Ref_514 = Convert.ToInt32(rows[2]["REFERENCE"]);
+                rows[2]["EV_NAME"] = "Face DB Download-" + Class_References.PC_Name;
+                rows[2]["EV_ALGO"] = "EV-514";
+                Class_References.Event_Ref_516 = Convert.ToInt32(rows[3]["REFERENCE"]);
+                rows[3]["EV_NAME"] = "Face DB Clean-" + Class_References.PC_Name;
+                rows[3]["EV_ALGO"] = "EV-516";
                 // Only rows changed above are written. Any fifth or later untagged row that was
                 // fetched stays unchanged, because only four rows are modified.
                 Adapter_AccessDB.Update(TBL_AccessDB);
@@ -100,20 +128,21 @@ namespace ValroZa
                 Builder_SQLDB = new SqlCommandBuilder(Adapter_SQLDB);
                 Adapter_SQLDB.Fill(TBL_SQLDB);
 
-                // Same positional rule as the Access path: four rows are required, and index 0 to
-                // 3 become Add, Remove, DB Download and DB Clean.
-                Class_References.Event_Ref_510 = Convert.ToInt32(TBL_SQLDB.Rows[0]["REFERENCE"]);
-                TBL_SQLDB.Rows[0]["EV_NAME"] = "Face Add-" + Class_References.PC_Name;
-                TBL_SQLDB.Rows[0]["EV_ALGO"] = "EV-510";
-                Class_References.Event_Ref_512 = Convert.ToInt32(TBL_SQLDB.Rows[1]["REFERENCE"]);
-                TBL_SQLDB.Rows[1]["EV_NAME"] = "Face Remove-" + Class_References.PC_Name;
-                TBL_SQLDB.Rows[1]["EV_ALGO"] = "EV-512";
-                Class_References.Event_Ref_514 = Convert.ToInt32(TBL_SQLDB.Rows[2]["REFERENCE"]);
-                TBL_SQLDB.Rows[2]["EV_NAME"] = "Face DB Download-" + Class_References.PC_Name;
-                TBL_SQLDB.Rows[2]["EV_ALGO"] = "EV-514";
-                Class_References.Event_Ref_516 = Convert.ToInt32(TBL_SQLDB.Rows[3]["REFERENCE"]);
-                TBL_SQLDB.Rows[3]["EV_NAME"] = "Face DB Clean-" + Class_References.PC_Name;
-                TBL_SQLDB.Rows[3]["EV_ALGO"] = "EV-516";
+                // Same rule as the Access path: four rows are required, and each keeps its role
+                // by name.
+                DataRow[] rows = EventRows(TBL_SQLDB);
+                Class_References.Event_Ref_510 = Convert.ToInt32(rows[0]["REFERENCE"]);
+                rows[0]["EV_NAME"] = "Face Add-" + Class_References.PC_Name;
+                rows[0]["EV_ALGO"] = "EV-510";
+                Class_References.Event_Ref_512 = Convert.ToInt32(rows[1]["REFERENCE"]);
+                rows[1]["EV_NAME"] = "Face Remove-" + Class_References.PC_Name;
+                rows[1]["EV_ALGO"] = "EV-512";
+                Class_References.Event_Ref_514 = Convert.ToInt32(rows[2]["REFERENCE"]);
+                rows[2]["EV_NAME"] = "Face DB Download-" + Class_References.PC_Name;
+                rows[2]["EV_ALGO"] = "EV-514";
+                Class_References.Event_Ref_516 = Convert.ToInt32(rows[3]["REFERENCE"]);
+                rows[3]["EV_NAME"] = "Face DB Clean-" + Class_References.PC_Name;
+                rows[3]["EV_ALGO"] = "EV-516";
 
                 Adapter_SQLDB.Update(TBL_SQLDB);
                 SqlConnection_SQLDB.Close();
@@ -141,11 +170,9 @@ namespace ValroZa
                 Builder_AccessDB = new OleDbCommandBuilder(Adapter_AccessDB);
 
                 Adapter_AccessDB.Fill(TBL_AccessDB);
-                // The last filled row is taken as the highest reference. If EVENT_TRIGGER has no
-                // row with REFERENCE > 0, LastRow is -1 and the indexer throws before anything is
-                // written.
-                int LastRow = TBL_AccessDB.Rows.Count - 1;
-                int Ref = Convert.ToInt32(TBL_AccessDB.Rows[LastRow]["REFERENCE"]);
+                // The highest reference is taken. If EVENT_TRIGGER has no row with REFERENCE > 0,
+                // Max throws before anything is written.
+                int Ref = TBL_AccessDB.Select().Max(r => Convert.ToInt32(r["REFERENCE"]));
                 Console.WriteLine(Ref.ToString());
 
                 int LastRef = Ref;
@@ -266,10 +293,8 @@ namespace ValroZa
                 Builder_SQLDB = new SqlCommandBuilder(Adapter_SQLDB);
 
                 Adapter_SQLDB.Fill(TBL_SQLDB);
-                // Same rule as the Access path: an empty result makes LastRow -1 and the indexer
-                // throws.
-                int LastRow = TBL_SQLDB.Rows.Count - 1;
-                int Ref = Convert.ToInt32(TBL_SQLDB.Rows[LastRow]["REFERENCE"]);
+                // Same rule as the Access path: an empty result makes Max throw.
+                int Ref = TBL_SQLDB.Select().Max(r => Convert.ToInt32(r["REFERENCE"]));
                 Console.WriteLine(Ref.ToString());
 
                 int LastRef = Ref;
@@ -486,10 +511,9 @@ namespace ValroZa
 
                 Adapter_AccessDB.Fill(TBL_AccessDB);
 
-                // If EVENT_EVENT has no row with REFERENCE > 0, LastRow is -1 and the indexer
-                // throws. The last row is taken as the highest reference.
-                int LastRow = TBL_AccessDB.Rows.Count - 1;
-                int Ref = Convert.ToInt32(TBL_AccessDB.Rows[LastRow]["REFERENCE"]);
+                // If EVENT_EVENT has no row with REFERENCE > 0, Max throws. The highest reference
+                // is taken.
+                int Ref = TBL_AccessDB.Select().Max(r => Convert.ToInt32(r["REFERENCE"]));
 
                 int Eev_Ref_510, Eev_Ref_512, Eev_Ref_514, Eev_Ref_516;
                 string Eev_510, Eev_512, Eev_514, Eev_516;
@@ -594,8 +618,7 @@ namespace ValroZa
                 Builder_SQLDB = new SqlCommandBuilder(Adapter_SQLDB);
 
                 Adapter_SQLDB.Fill(TBL_SQLDB);
-                int LastRow = TBL_SQLDB.Rows.Count - 1;
-                int Ref = Convert.ToInt32(TBL_SQLDB.Rows[LastRow]["REFERENCE"]);
+                int Ref = TBL_SQLDB.Select().Max(r => Convert.ToInt32(r["REFERENCE"]));
 
                 int Eev_Ref_510, Eev_Ref_512, Eev_Ref_514, Eev_Ref_516;
                 string Eev_510, Eev_512, Eev_514, Eev_516;

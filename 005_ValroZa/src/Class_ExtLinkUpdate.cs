@@ -65,7 +65,7 @@ namespace ValroZa
                 Connection_SQLDB.ConnectionString = connectionString;
                 Connection_SQLDB.Open();
                 TBL_SQLAccessDB.Clear();
-                Adapter_SQLDB = new SqlDataAdapter("SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0" +
+                Adapter_SQLDB = new SqlDataAdapter("SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0 " +
                                                    "OR NAME = @ListenName OR NAME = @SendName ", Connection_SQLDB);
                 Adapter_SQLDB.SelectCommand.Parameters.AddWithValue("@ListenName", Class_References.PC_Name + "_Listen");
                 Adapter_SQLDB.SelectCommand.Parameters.AddWithValue("@SendName", Class_References.PC_Name + "_Send");
@@ -82,7 +82,7 @@ namespace ValroZa
 
                 OLEConnection_AccessDB.Open();
                 TBL_SQLAccessDB.Clear();
-                Adapter_AccessDB = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0" +
+                Adapter_AccessDB = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0 " +
                                                      "OR NAME = ? OR NAME = ? ", OLEConnection_AccessDB);
                 Adapter_AccessDB.SelectCommand.Parameters.AddWithValue("?", Class_References.PC_Name + "_Listen");
                 Adapter_AccessDB.SelectCommand.Parameters.AddWithValue("?", Class_References.PC_Name + "_Send");
@@ -108,21 +108,23 @@ namespace ValroZa
             }
             else
             {
-                Class_References.PC_Listen_Ref = Convert.ToInt32(TBL_SQLAccessDB.Rows[0]["REFERENCE"]);
-                TBL_SQLAccessDB.Rows[0]["APP"] = 0;
-                TBL_SQLAccessDB.Rows[0]["HOST"] = "127.0.0.1";
-                TBL_SQLAccessDB.Rows[0]["NAME"] = Class_References.PC_Name + "_Listen";
-                TBL_SQLAccessDB.Rows[0]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
-                TBL_SQLAccessDB.Rows[0]["PORT"] = 7500;
-                TBL_SQLAccessDB.Rows[0]["TALK"] = 1;
+                // A row already named for this workstation keeps its role; free rows fill the rest.
+                DataRow[] rows = Class_EventsUpdate.RowsByName(TBL_SQLAccessDB, "NAME", "NAME IS NULL", Class_References.PC_Name + "_Listen", Class_References.PC_Name + "_Send");
+                Class_References.PC_Listen_Ref = Convert.ToInt32(rows[0]["REFERENCE"]);
+                rows[0]["APP"] = 0;
+                rows[0]["HOST"] = "127.0.0.1";
+                rows[0]["NAME"] = Class_References.PC_Name + "_Listen";
+                rows[0]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
+                rows[0]["PORT"] = 7500;
+                rows[0]["TALK"] = 1;
 
-                Class_References.PC_Send_Ref = Convert.ToInt32(TBL_SQLAccessDB.Rows[1]["REFERENCE"]);
-                TBL_SQLAccessDB.Rows[1]["APP"] = 0;
-                TBL_SQLAccessDB.Rows[1]["HOST"] = "127.0.0.1";
-                TBL_SQLAccessDB.Rows[1]["NAME"] = Class_References.PC_Name + "_Send";
-                TBL_SQLAccessDB.Rows[1]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
-                TBL_SQLAccessDB.Rows[1]["PORT"] = 7800;
-                TBL_SQLAccessDB.Rows[1]["TALK"] = 1;
+                Class_References.PC_Send_Ref = Convert.ToInt32(rows[1]["REFERENCE"]);
+                rows[1]["APP"] = 0;
+                rows[1]["HOST"] = "127.0.0.1";
+                rows[1]["NAME"] = Class_References.PC_Name + "_Send";
+                rows[1]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
+                rows[1]["PORT"] = 7800;
+                rows[1]["TALK"] = 1;
 
                 if (Class_References.DB_Type == "SQL")
                 {

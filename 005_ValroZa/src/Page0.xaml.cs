@@ -1,5 +1,7 @@
 using Microsoft.Win32;
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -222,7 +224,8 @@ namespace ValroZa
                 {
                     Reg_Save.SetValue("InstancePath", txt_TypeInfo.Text);
                     Reg_Save.SetValue("SQL_Login", txt_SQLLogin.Text);
-                    Reg_Save.SetValue("SQL_PW", txt_SQLPassword.Password);
+                    // Kept encrypted for this Windows user only (DPAPI)
+                    Reg_Save.SetValue("SQL_PW", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(txt_SQLPassword.Password), null, DataProtectionScope.CurrentUser)));
 
                    
                     Class_References.SQL_Login = txt_SQLLogin.Text;

@@ -58,20 +58,25 @@ namespace ValroZa
             OLEConnection_AccessDB = new OleDbConnection(@"Provider=Microsoft.Jet.OLEDB.4.0;" +
             @"Data Source=" + str_c_Database + ";Persist Security Info=False");
             OLEConnection_AccessDB.Open();
-
-            // Clearing before Fill stops a second load from stacking duplicate rows into the
-            // shared table.
-            TBL_SQLAccessDB.Clear();
+            try
+            {
+                // Clearing before Fill stops a second load from stacking duplicate rows into the
+                // shared table.
+                TBL_SQLAccessDB.Clear();
             
-                // REFERENCE > 0 leaves out rows with a zero or negative reference; DISTINCT
-                // collapses repeated reference and name pairs.
-                Adapter_AccessDB = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, PC_NAME FROM PC_NAMES WHERE REFERENCE > 0",
-             OLEConnection_AccessDB);
+                    // REFERENCE > 0 leaves out rows with a zero or negative reference; DISTINCT
+                    // collapses repeated reference and name pairs.
+                    Adapter_AccessDB = new OleDbDataAdapter("SELECT DISTINCT REFERENCE, PC_NAME FROM PC_NAMES WHERE REFERENCE > 0",
+                 OLEConnection_AccessDB);
 
-            Builder_AccessDB = new OleDbCommandBuilder(Adapter_AccessDB);
+                Builder_AccessDB = new OleDbCommandBuilder(Adapter_AccessDB);
 
-            Adapter_AccessDB.Fill(TBL_SQLAccessDB);
-            OLEConnection_AccessDB.Close();
+                Adapter_AccessDB.Fill(TBL_SQLAccessDB);
+            }
+            finally
+            {
+                OLEConnection_AccessDB.Close();
+            }
         }
 
         private void Load_SQLDB_PC()
@@ -94,6 +99,7 @@ namespace ValroZa
             }
             catch (Exception)
             {
+                Connection_SQLDB.Close();
                 System.Windows.MessageBox.Show("SQL Server connection error.\nCkeck Login name and Password for SQL Server\n" + Class_References.DB_SQLInstanceName,
             "SQL Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
@@ -162,14 +168,17 @@ namespace ValroZa
 
     /// <summary>
     /// A selection toggles the tick on the selected item, so the list can hold many ticked
-    /// computers. Reselecting the item that is already selected raises no event and leaves its tick
-    /// alone.
+    /// computers. The item is unselected again afterwards, so clicking it once more toggles it back.
     /// </summary>
     private void LVapps_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         Console.WriteLine(LVapps.SelectedIndex.ToString());
         int indexNumber = LVapps.SelectedIndex;
-        // Throws if SelectedIndex is -1, which happens whenever the selection is cleared.
+        // SelectedIndex is -1 whenever the selection is cleared; there is nothing to toggle then.
+        if (indexNumber < 0)
+        {
+            return;
+        }
         var item = LVapps.Items[indexNumber];
         List<Class_AppOption> FileSettings = item as List<Class_AppOption>;
         Console.WriteLine(FileSettings[0].str_name.ToString());
@@ -184,6 +193,7 @@ namespace ValroZa
         // Refresh is needed because Class_AppOption changes made here do not otherwise redraw the
         // bound CheckBox.
         LVapps.Items.Refresh();
+        LVapps.UnselectAll();
         }
 
     private void chk_Selected_Click(object sender, RoutedEventArgs e)

@@ -163,26 +163,39 @@ namespace ValroZa
         }
         else {
 
-                // The rename always goes to the Access file, even when DB_Type is "SQL". Failures
-                // are only written to the console, and the install still goes ahead.
+                // The rename goes to the database of DB_Type. Failures are only written to the
+                // console, and the install still goes ahead.
                 try
                 {
-                    String str_c_Database = @"C:\Softwin3\database\access.mdb";
-                    String strConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;" +
-                    @"Data Source=" + str_c_Database + ";Persist Security Info=False";
-                    OleDbConnection cn = new OleDbConnection(strConnString);
-                    cn.Open();
-
                     // The reference is an int from Convert.ToInt32, so only digits are put into
                     // the SQL text.
                     string cmdStr = "UPDATE READER_STATUS SET [NAME] = 'Hikvision Trigger' WHERE REFERENCE = " + Class_References.Virtual_Reader_Ref.ToString();
 
-                    using (OleDbCommand command = new OleDbCommand(cmdStr, cn))
+                    if (Class_References.DB_Type == "SQL")
                     {
-                        command.ExecuteNonQuery();
+                        using (SqlConnection sqlcn = new SqlConnection("Server=" + Class_References.DB_SQLInstanceName + ";Database=DB_SOLNOVAN_DATA;" +
+                            "Uid=" + Class_References.SQL_Login + ";Pwd=" + Class_References.SQL_PW + ";Connect Timeout=10;User Instance=false;"))
+                        using (SqlCommand sqlcommand = new SqlCommand(cmdStr, sqlcn))
+                        {
+                            sqlcn.Open();
+                            sqlcommand.ExecuteNonQuery();
+                        }
                     }
+                    else
+                    {
+                        String str_c_Database = @"C:\Softwin3\database\access.mdb";
+                        String strConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;" +
+                        @"Data Source=" + str_c_Database + ";Persist Security Info=False";
+                        OleDbConnection cn = new OleDbConnection(strConnString);
+                        cn.Open();
 
-                    cn.Close();
+                        using (OleDbCommand command = new OleDbCommand(cmdStr, cn))
+                        {
+                            command.ExecuteNonQuery();
+                        }
+
+                        cn.Close();
+                    }
                 }
                 catch (Exception Ex)
                 {
@@ -227,70 +240,82 @@ namespace ValroZa
     /// </summary>
     public void Install_All()
     {
-
-            if (Class_References.DB_Type == "SQL")
-            {
-                Class_DataUpdate.Load_SW3_Report_SQL();
-                Class_DataUpdate.Load_SW3_Database_All();
-                Class_DataUpdate.Insert_Templet_SQL();
-                Class_DataUpdate.Create_table_Config();
-                Class_DataUpdate.Create_TBL_SQL();
-            }
-            else
-            {
-                Class_DataUpdate.Load_SW3_Report_Access();
-                Class_DataUpdate.Load_SW3_Database_All();
-                Class_DataUpdate.Insert_Templet_ACCESS();
-                Class_DataUpdate.Create_TBL_Access();
-                Class_DataUpdate.Create_table_Config();
-            }
+    try
+    {
+                if (Class_References.DB_Type == "SQL")
+                {
+                    Class_DataUpdate.Load_SW3_Report_SQL();
+                    Class_DataUpdate.Load_SW3_Database_All();
+                    Class_DataUpdate.Insert_Templet_SQL();
+                    Class_DataUpdate.Create_table_Config();
+                    Class_DataUpdate.Create_TBL_SQL();
+                }
+                else
+                {
+                    Class_DataUpdate.Load_SW3_Report_Access();
+                    Class_DataUpdate.Load_SW3_Database_All();
+                    Class_DataUpdate.Insert_Templet_ACCESS();
+                    Class_DataUpdate.Create_TBL_Access();
+                    Class_DataUpdate.Create_table_Config();
+                }
     
 
-            if (Class_References.DB_Type == "SQL")
+                if (Class_References.DB_Type == "SQL")
+                {
+                    Class_ExtLinkUpdate.Install_ExtTypeSQL();
+                }
+                else
+                {
+                    Class_ExtLinkUpdate.Install_ExtTypeAccess();
+                }
+
+            // External link setup runs for every computer before any event setup starts. Each call
+            // reads the current PC_Reference and PC_Name from Class_References, so these two must be
+            // set before the calls.
+            foreach (Tuple<string, string> tupel in Class_References.PC_List)
             {
-                Class_ExtLinkUpdate.Install_ExtTypeSQL();
+                Class_References.PC_Reference = tupel.Item1;
+                Class_References.PC_Name = tupel.Item2;
+
+                Class_ExtLinkUpdate.Install_ExtLink();
+                Class_ExtLinkUpdate.Install_ExtLink_Message();
             }
-            else
+
+            foreach (Tuple<string, string> tupel in Class_References.PC_List)
             {
-                Class_ExtLinkUpdate.Install_ExtTypeAccess();
+                Class_References.PC_Reference = tupel.Item1;
+                Class_References.PC_Name = tupel.Item2;
+
+                Class_EventsUpdate.Setup_Event();
+                Class_EventsUpdate.Setup_Event_Trigger();
+                Class_EventsUpdate.Final_Event();
+                Class_EventsUpdate.Setup_Event_Event();
+                Class_EventsUpdate.Set_VirtualReader_reg();
             }
 
-        // External link setup runs for every computer before any event setup starts. Each call
-        // reads the current PC_Reference and PC_Name from Class_References, so these two must be
-        // set before the calls.
-        foreach (Tuple<string, string> tupel in Class_References.PC_List)
-        {
-            Class_References.PC_Reference = tupel.Item1;
-            Class_References.PC_Name = tupel.Item2;
-
-            Class_ExtLinkUpdate.Install_ExtLink();
-            Class_ExtLinkUpdate.Install_ExtLink_Message();
-        }
-
-        foreach (Tuple<string, string> tupel in Class_References.PC_List)
-        {
-            Class_References.PC_Reference = tupel.Item1;
-            Class_References.PC_Name = tupel.Item2;
-
-            Class_EventsUpdate.Setup_Event();
-            Class_EventsUpdate.Setup_Event_Trigger();
-            Class_EventsUpdate.Final_Event();
-            Class_EventsUpdate.Setup_Event_Event();
-            Class_EventsUpdate.Set_VirtualReader_reg();
-        }
-
-        // This runs only if every step above finished without throwing; an exception ends the
-        // background thread and the page keeps showing busy.
+            // This runs only if every step above finished without throwing; an exception is shown
+            // by the catch below instead.
+            this.Dispatcher.Invoke(() =>
+            {
+                // Show Task Completed message
+                String m_str = "Configuration completed successfully.\nImportant Note:\nRe-Start Softwin3 Server and Client\n" +
+                        "for changes to take effect";
+                lbl_finale.Content = m_str;
+                this.Cursor = System.Windows.Input.Cursors.Arrow;
+                pic.Source = new BitmapImage(new Uri("pack://application:,,,/ValroZa;component/Resources/Check-02.png"));
+                PBar.IsIndeterminate = false;
+            }, System.Windows.Threading.DispatcherPriority.Background);
+    }
+    catch (Exception ex)
+    {
+        // An exception would otherwise end the whole program from this background thread.
         this.Dispatcher.Invoke(() =>
         {
-            // Show Task Completed message
-            String m_str = "Configuration completed successfully.\nImportant Note:\nRe-Start Softwin3 Server and Client\n" +
-                    "for changes to take effect";
-            lbl_finale.Content = m_str;
             this.Cursor = System.Windows.Input.Cursors.Arrow;
-            pic.Source = new BitmapImage(new Uri("pack://application:,,,/ValroZa;component/Resources/Check-02.png"));
             PBar.IsIndeterminate = false;
-        }, System.Windows.Threading.DispatcherPriority.Background);
+            MessageBox.Show("Configuration failed.\n" + ex.Message, "Install Error", MessageBoxButton.OK, MessageBoxImage.Error);
+        });
+    }
     }
 
     private void Install_Busy()

@@ -158,7 +158,7 @@ namespace ValroZa
             // this adapter's Update.
             TBL_AccessDB.Clear();
 
-            Adapter_AccessDB = new OleDbDataAdapter(@"SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0" +
+            Adapter_AccessDB = new OleDbDataAdapter(@"SELECT DISTINCT REFERENCE, APP, HOST, NAME, PC, PORT, TALK FROM EXT_LINKS WHERE NAME IS NULL AND REFERENCE > 0 " +
                                                         "OR NAME = ? " +
                                                         "OR NAME = ? ", OLEConnection_AccessDB);
             // The parameters are positional under OLE DB, so the order of AddWithValue calls must
@@ -182,25 +182,28 @@ namespace ValroZa
             }
             else
             {
+                // A row already named for this workstation keeps its role; free rows fill the rest.
+                System.Data.DataRow[] rows = Class_EventsUpdate.RowsByName(TBL_AccessDB, "NAME", "NAME IS NULL", Class_References.PC_Name + "_Listen", Class_References.PC_Name + "_Send");
+
                 ///Listen
-                Class_References.PC_Listen_Ref = Convert.ToInt32(TBL_AccessDB.Rows[0]["REFERENCE"]);
-                TBL_AccessDB.Rows[0]["APP"] = 0;
-                TBL_AccessDB.Rows[0]["HOST"] = "127.0.0.1";
-                TBL_AccessDB.Rows[0]["NAME"] = Class_References.PC_Name + "_Listen";
+                Class_References.PC_Listen_Ref = Convert.ToInt32(rows[0]["REFERENCE"]);
+                rows[0]["APP"] = 0;
+                rows[0]["HOST"] = "127.0.0.1";
+                rows[0]["NAME"] = Class_References.PC_Name + "_Listen";
                 // PC_Reference came from the REFERENCE column as text. Convert.ToInt32 throws if
                 // that text is not an integer.
-                TBL_AccessDB.Rows[0]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
-                TBL_AccessDB.Rows[0]["PORT"] = 7500;
-                TBL_AccessDB.Rows[0]["TALK"] = 1;
+                rows[0]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
+                rows[0]["PORT"] = 7500;
+                rows[0]["TALK"] = 1;
 
                 ///Send
-                Class_References.PC_Send_Ref = Convert.ToInt32(TBL_AccessDB.Rows[1]["REFERENCE"]);
-                TBL_AccessDB.Rows[1]["APP"] = 0;
-                TBL_AccessDB.Rows[1]["HOST"] = "127.0.0.1";
-                TBL_AccessDB.Rows[1]["NAME"] = Class_References.PC_Name + "_Send";
-                TBL_AccessDB.Rows[1]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
-                TBL_AccessDB.Rows[1]["PORT"] = 7800;
-                TBL_AccessDB.Rows[1]["TALK"] = 1;
+                Class_References.PC_Send_Ref = Convert.ToInt32(rows[1]["REFERENCE"]);
+                rows[1]["APP"] = 0;
+                rows[1]["HOST"] = "127.0.0.1";
+                rows[1]["NAME"] = Class_References.PC_Name + "_Send";
+                rows[1]["PC"] = Convert.ToInt32(Class_References.PC_Reference);
+                rows[1]["PORT"] = 7800;
+                rows[1]["TALK"] = 1;
 
                 // The command builder generates the UPDATE from the SELECT above. Only rows
                 // changed since Fill are written.
@@ -278,7 +281,12 @@ namespace ValroZa
             //this is for soft selection
             Console.WriteLine(LVapps.SelectedIndex.ToString());
 
-            // Selecting a row toggles its tick, which is the only way Yes_Bool changes.
+            // Selecting a row toggles its tick, which is the only way Yes_Bool changes. The row is
+            // unselected again afterwards, so clicking it once more toggles it back.
+            if (LVapps.SelectedIndex < 0)
+            {
+                return;
+            }
             object item = LVapps.Items[LVapps.SelectedIndex];
             List<Class_AppOption> List_Items = item as List<Class_AppOption>;
             Console.WriteLine(List_Items[0].str_name.ToString());
@@ -295,6 +303,7 @@ namespace ValroZa
 
             // Refresh re-reads the OneWay bindings so the checkbox shows the toggled value.
             LVapps.Items.Refresh();
+            LVapps.UnselectAll();
         }
 
         private void chk_Selected_Click(object sender, RoutedEventArgs e)

@@ -500,9 +500,10 @@ namespace ValroZa
             byte[] newtemp = Encoding.ASCII.GetBytes("Hikvision Templet");
             // REFERENCE > 0 selects every card row with a positive reference, so the statement
             // writes to all such rows at once.
-            String query3 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query3 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = ? WHERE REFERENCE > 0";
             using (OleDbCommand cmd = new OleDbCommand(query3, OLEConnectionAccess_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
             OLEConnectionAccess_SW3BioTemplet.Close();
@@ -519,15 +520,17 @@ namespace ValroZa
             SQLConnection_SW3BioTemplet.Open();
 
             byte[] newtemp = Encoding.ASCII.GetBytes("Hikvision Templet");
-            String query3 = "UPDATE FP_CARDS SET [FINGER2] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query3 = "UPDATE FP_CARDS SET [FINGER2] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd = new SqlCommand(query3, SQLConnection_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
 
-            String query32 = "UPDATE FP_CARDS SET [FINGER2_2] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query32 = "UPDATE FP_CARDS SET [FINGER2_2] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd = new SqlCommand(query32, SQLConnection_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
 
@@ -539,21 +542,24 @@ namespace ValroZa
                 cmd.ExecuteNonQuery();
             }
 
-            String query30 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query30 = "UPDATE FP_CARDS SET [WAVETEMPLATE] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd = new SqlCommand(query30, SQLConnection_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
 
-            String query29 = "UPDATE FP_CARDS SET [PALMTEMPLATE] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query29 = "UPDATE FP_CARDS SET [PALMTEMPLATE] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd = new SqlCommand(query29, SQLConnection_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
 
-            String query28 = "UPDATE FP_CARDS SET [FVP_1] = '" + newtemp + "' WHERE REFERENCE > 0";
+            String query28 = "UPDATE FP_CARDS SET [FVP_1] = @TEMPLET WHERE REFERENCE > 0";
             using (SqlCommand cmd = new SqlCommand(query28, SQLConnection_SW3BioTemplet))
             {
+                cmd.Parameters.AddWithValue("@TEMPLET", newtemp);
                 cmd.ExecuteNonQuery();
             }
 
