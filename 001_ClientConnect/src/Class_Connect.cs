@@ -73,7 +73,6 @@ namespace ClientConnect
             command = message;
             int bufferSize = 1024;
             int bytesRead = 0;
-            int allBytesRead = 0;
 
             if (client == null)
             {
@@ -85,18 +84,10 @@ namespace ClientConnect
             if (command.StartsWith("T111", StringComparison.Ordinal))
             {
 
-                byte[] commandStart = new byte[] { };
-                byte[] commandEnd = new byte[] { };
+                byte[] ImageBytes = File.ReadAllBytes(ApplicationDir + "\\TempImg.jpg");
+                byte[] commandStart = Encoding.ASCII.GetBytes(command);
 
-                byte[] ImageBytes = new byte[] { };
-                string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-                ImageBytes = File.ReadAllBytes(ApplicationDir + "\\TempImg.jpg");
-
-                commandStart = Encoding.ASCII.GetBytes(command);
-
-
-                var combinedArrays = commandStart.Concat(ImageBytes);
-                var result = combinedArrays.ToArray();
+                var result = commandStart.Concat(ImageBytes).ToArray();
                 stream.Write(result, 0, result.Length);
             }
             else
@@ -137,7 +128,6 @@ namespace ClientConnect
                         throw new IOException("The server closed the connection before the whole reply arrived.");
                     }
                     received.Write(packet, 0, bytesRead);
-                    allBytesRead += bytesRead;
                     bytesLeft -= bytesRead;
                 }
                 data = received.ToArray();
@@ -249,8 +239,6 @@ namespace ClientConnect
             else
             {
                 returnMessage = Encoding.Default.GetString(data);//return code from the message
-                String subreturn = returnMessage.Length >= 5 ? returnMessage.Substring(0, 5) : returnMessage;
-
                 Evn_ReturnServerMessage();
 
             }
