@@ -201,7 +201,7 @@ namespace ExtLink
             }
             else
             {
-                return inboundMessage.ResponseMessage.GenerateExternalLinkMessage(); ;
+                return inboundMessage.ResponseMessage.GenerateExternalLinkMessage();
             }
         }
 

@@ -13,11 +13,11 @@ namespace ExtLink
         protected readonly ExternalLinkMessage _message;
         protected readonly DateTime _timeStamp;
         /// <summary>
-        /// The message from ClientConnect
+        /// The queued message
         /// </summary>
         internal ExternalLinkMessage Message => _message;
         /// <summary>
-        /// When ClientConnect received this message
+        /// When the message was queued
         /// </summary>
         internal DateTime TimeStamp => _timeStamp;
 

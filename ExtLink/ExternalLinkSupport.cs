@@ -395,7 +395,7 @@ namespace ExtLink
 				byte charVal = Convert.ToByte(message[i]);
 
 				// add the character value to the checksum
-				count += Convert.ToInt32(charVal);
+				count += charVal;
 			}
 
 			// Convert the count to a string to manipulate it
@@ -425,7 +425,7 @@ namespace ExtLink
 		internal static string GetExternalLinkCommandText(ExternalLinkCommand command)
 		{
 			ExternalLinkCommandType type = GetExternalLinkCommandType(command);
-				string commandText = "";
+			string commandText = "";
 			int intVal = Convert.ToInt32(command);
 
 			if (type == ExternalLinkCommandType.Transmit)

@@ -80,7 +80,7 @@ namespace ExtLink
 		}
 
 		//=================================================================================
-		// StopWorker (virutal internal)
+		// StopWorker (virtual internal)
 		//
 		// Signals the worker thread to shut down. Waits specified period in milliseconds
 		// and aborts the thread if it has not terminated by then.
