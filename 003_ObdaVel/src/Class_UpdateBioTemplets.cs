@@ -20,7 +20,6 @@ namespace ObdaVel
         public static void Insert_Templet()
         {
             string DataSource = @"c:\softwin3\database\card.mdb";
-            string Column = "";
 
             // ConnectionString can only be set while the connection is closed; every call closes
             // it in its finally block.
@@ -32,20 +31,19 @@ namespace ObdaVel
             OLEConnection_SW3Bio.Open();
             try
             {
-                string TempletPath = AppDomain.CurrentDomain.BaseDirectory + @"HIKtemplet.tmp";
-                Column = "Hikvision Templet";
+                string Column = "Hikvision Templet";
 
                 byte[] BinBuffer = Encoding.ASCII.GetBytes(Column);
 
                 string InsertStringSQLDB = "UPDATE FP_CARDS SET [WAVETEMPLATE] = ? WHERE REFERENCE = ?";
 
-                using(OleDbCommand cmd37 = new OleDbCommand(InsertStringSQLDB, OLEConnection_SW3Bio))
+                using(OleDbCommand cmd = new OleDbCommand(InsertStringSQLDB, OLEConnection_SW3Bio))
                 {
-                    cmd37.Parameters.AddWithValue("?", BinBuffer);
+                    cmd.Parameters.AddWithValue("?", BinBuffer);
                     // A null reference is sent as an empty string, so the WHERE then matches only rows
                     // whose REFERENCE is empty.
-                    cmd37.Parameters.AddWithValue("?", (object)Class_References.BioTempToletUpdate ?? "");
-                    cmd37.ExecuteNonQuery();
+                    cmd.Parameters.AddWithValue("?", (object)Class_References.BioTempToletUpdate ?? "");
+                    cmd.ExecuteNonQuery();
                 }
             }
             finally

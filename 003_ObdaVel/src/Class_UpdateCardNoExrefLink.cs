@@ -37,8 +37,6 @@ namespace ObdaVel
                 ConnectionAccess_User.Open();
                 try
                 {
-                    DateTime time = DateTime.Now;
-
                     // The date is bound as a parameter, so Jet never parses a local date format.
                     string SQLCmd = "INSERT INTO HIKFACE_CARDS([DATE],XREF,CARDNUM) VALUES(?,?,?)";
 

@@ -35,21 +35,21 @@ namespace ObdaVel
                 // exactly this column order, ending with REFERENCE for the WHERE.
                 string SQLUpdateCMD = "UPDATE CARD_DATA SET NAME = ?,FIRST_NAMES = ?,CARD_NUM = ?,AREA_GRP = ?,STATUS = ?,PHOTO = ?,PH_CELL = ? WHERE REFERENCE = ?";
 
-                using (OleDbCommand script5 = new OleDbCommand(SQLUpdateCMD, ConnectionAccess_NewUser))
+                using (OleDbCommand script = new OleDbCommand(SQLUpdateCMD, ConnectionAccess_NewUser))
                 {
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Name ?? "");
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_firstname ?? "");
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_ag ?? "");
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_stat ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Name ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_firstname ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_CardNo ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_ag ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_stat ?? "");
                     // Update_photoquality fills the PHOTO column.
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_photoquality ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_photoquality ?? "");
                     // Update_Spare fills PH_CELL.
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Spare ?? "");
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Spare ?? "");
                     // Null values become empty strings, so a missing field blanks that column rather
                     // than leaving it unchanged.
-                    script5.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
-                    script5.ExecuteNonQuery();
+                    script.Parameters.AddWithValue("?", (object)Class_References.Update_Xref ?? "");
+                    script.ExecuteNonQuery();
                 }
             }
             finally

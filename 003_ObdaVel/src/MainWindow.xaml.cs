@@ -160,7 +160,7 @@ namespace ObdaVel
 
             MyUpdateDialog.Evn_TriggerUpdate += Download_Version;
 
-            lbl_ServerName.Content = "Name: " + Environment.MachineName.ToString();
+            lbl_ServerName.Content = "Name: " + Environment.MachineName;
 
             TimeSpan ts = TimeSpan.FromSeconds(500);
             IsPortOpen("LocalHost", thisPort, ts);
@@ -519,9 +519,7 @@ namespace ObdaVel
                     int location2 = receivedMessage.IndexOf("|", location1 + 1);
                     int location3 = receivedMessage.IndexOf("|", location2 + 1);
                     int location4 = receivedMessage.IndexOf("|", location3 + 1);
-                    int location5 = receivedMessage.IndexOf("|", location4 + 1);
                     string input = receivedMessage.Substring(location2 + 1, 5);
-                    string CardNo = input.TrimStart('0');
 
                     Client_IP = receivedMessage.Substring(location1 + 1, location2 - location1 - 1);
                     string Cardno = receivedMessage.Substring(location2 + 1, location3 - location2 - 1);
@@ -620,25 +618,25 @@ namespace ObdaVel
                     Class_References.BioTempToletUpdate = SplitMessage[1];
                     Class_References.Message_Activity = "Update User info from softwin3 changes";
                     Show_Activity();
-                    Console.WriteLine(SplitMessage[0].ToString());
-                    Console.WriteLine(SplitMessage[1].ToString());
-                    Console.WriteLine(SplitMessage[2].ToString());
-                    Console.WriteLine(SplitMessage[3].ToString());
-                    Console.WriteLine(SplitMessage[4].ToString());
-                    Console.WriteLine(SplitMessage[5].ToString());
-                    Console.WriteLine(SplitMessage[6].ToString());
-                    Console.WriteLine(SplitMessage[7].ToString());
-                    Console.WriteLine(SplitMessage[8].ToString());
+                    Console.WriteLine(SplitMessage[0]);
+                    Console.WriteLine(SplitMessage[1]);
+                    Console.WriteLine(SplitMessage[2]);
+                    Console.WriteLine(SplitMessage[3]);
+                    Console.WriteLine(SplitMessage[4]);
+                    Console.WriteLine(SplitMessage[5]);
+                    Console.WriteLine(SplitMessage[6]);
+                    Console.WriteLine(SplitMessage[7]);
+                    Console.WriteLine(SplitMessage[8]);
                     //T11U|IP|Reference|Surname|FirstName|Card Number|Photo number|Area group|Status
 
-                    Client_IP = SplitMessage[1].ToString();
-                    Class_References.Update_Xref = SplitMessage[2].ToString();
-                    Class_References.Update_Name = SplitMessage[3].ToString();
-                    Class_References.Update_firstname = SplitMessage[4].ToString();
-                    Class_References.Update_CardNo = SplitMessage[5].ToString();
-                    Class_References.Update_photo = SplitMessage[6].ToString();
-                    Class_References.Update_ag = SplitMessage[7].ToString();
-                    Class_References.Update_stat = SplitMessage[8].ToString();
+                    Client_IP = SplitMessage[1];
+                    Class_References.Update_Xref = SplitMessage[2];
+                    Class_References.Update_Name = SplitMessage[3];
+                    Class_References.Update_firstname = SplitMessage[4];
+                    Class_References.Update_CardNo = SplitMessage[5];
+                    Class_References.Update_photo = SplitMessage[6];
+                    Class_References.Update_ag = SplitMessage[7];
+                    Class_References.Update_stat = SplitMessage[8];
 
                     string changeduserinfo = "R11U|" + Class_References.Update_Xref + "|" + Class_References.Update_Name + "|" + Class_References.Update_firstname + "|" + Class_References.Update_CardNo + "|" + Class_References.Update_photo + "|" + Class_References.Update_ag + "|" + Class_References.Update_stat;
 
@@ -924,10 +922,6 @@ namespace ObdaVel
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
 
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
-
             byte[] data = Encoding.UTF8.GetBytes("R110|"+Class_References.GetUserXrefData);
 
             byte[] dataLength = BitConverter.GetBytes(data.Length);
@@ -950,10 +944,6 @@ namespace ObdaVel
             Console.WriteLine("receive new photo");
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
-
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
 
             byte[] data = Encoding.UTF8.GetBytes("Server returned your text: Photo ws received");
 
@@ -978,9 +968,8 @@ namespace ObdaVel
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
 
-            Spit_IncomeStream_Data(Class_References.Message_Received);
+            Split_IncomeStream_Data(Class_References.Message_Received);
 
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
             byte[] data = Encoding.UTF8.GetBytes("Server returned your text: " + Class_References.Message_Received);
 
             byte[] dataLength = BitConverter.GetBytes(data.Length);
@@ -1003,10 +992,6 @@ namespace ObdaVel
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
 
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
-
             byte[] data = Encoding.UTF8.GetBytes("Exit");
 
             byte[] dataLength = BitConverter.GetBytes(data.Length);
@@ -1028,10 +1013,6 @@ namespace ObdaVel
         {
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
-
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
 
             byte[] data = Encoding.UTF8.GetBytes("New SN was added");
 
@@ -1079,10 +1060,6 @@ namespace ObdaVel
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
 
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
-
             byte[] data = Encoding.UTF8.GetBytes("From Main Server: What to send");
 
             byte[] dataLength = BitConverter.GetBytes(data.Length);
@@ -1127,7 +1104,7 @@ namespace ObdaVel
                 bytesLeft -= nextPacketSize;
             }
         }
-        public void Spit_IncomeStream_Data(string EventData)
+        public void Split_IncomeStream_Data(string EventData)
         {
             Console.WriteLine("Split now" + EventData);
             string[] SplitMessage = EventData.Split('|');
@@ -1142,14 +1119,14 @@ namespace ObdaVel
             USER_CM_PHOTO = SplitMessage[8];
             Client_IP = SplitSource[1];
             Console.WriteLine("Update REFERENCE - " + USER_REFERENCE.ToString());
-            Console.WriteLine("Update DT - " + USER_DT.ToString());
-            Console.WriteLine("Update NAME - " + USER_NAME.ToString());
-            Console.WriteLine("Update FIRST NAMES - " + USER_FIRST_NAMES.ToString());
-            Console.WriteLine("Update CARD_NUM - " + USER_CARD_NUM.ToString());
+            Console.WriteLine("Update DT - " + USER_DT);
+            Console.WriteLine("Update NAME - " + USER_NAME);
+            Console.WriteLine("Update FIRST NAMES - " + USER_FIRST_NAMES);
+            Console.WriteLine("Update CARD_NUM - " + USER_CARD_NUM);
             Console.WriteLine("Update STATUS - " + USER_STATUS.ToString());
             Console.WriteLine("Update AREA_GRP - " + USER_AREA_GRP.ToString());
-            Console.WriteLine("Update CM_PHOTO - " + USER_CM_PHOTO.ToString());
-            Console.WriteLine("Received from - " + Client_IP.ToString());
+            Console.WriteLine("Update CM_PHOTO - " + USER_CM_PHOTO);
+            Console.WriteLine("Received from - " + Client_IP);
             Class_References.Message_Activity = EventData;
             foreach (var ip in ClientIPlist)
             {
@@ -1208,16 +1185,11 @@ namespace ObdaVel
                     // get a network stream for the client
                     clientstream = clientclient.GetStream();
 
-                    byte[] emptyArray = new byte[0];
-                    byte[] buf = new byte[0];
-
                     // send the photo with its user info prefix to the remote device
-                    buf = File.ReadAllBytes("C:\\Softwin3\\photo\\" + Class_References.PhotoNoTosend + ".jpg");
+                    byte[] buf = File.ReadAllBytes("C:\\Softwin3\\photo\\" + Class_References.PhotoNoTosend + ".jpg");
 
                     byte[] Prefix = Encoding.ASCII.GetBytes("T112|" + Class_References.PhotoNoTosend+ "|" + Class_References.Update_Name + "|" + Class_References.Update_firstname + "|" + Class_References.Update_ag + "|" + Class_References.Update_stat + "|" + Class_References.Update_CardNo + "|" + Class_References.Update_photoquality + "|");
-                    var ms = Prefix.Concat(buf);
-
-                    byte[] finalarray = ms.ToArray();
+                    byte[] finalarray = Prefix.Concat(buf).ToArray();
                     clientstream.Write(finalarray, 0, finalarray.Length);
 
                     Show_Activity();
@@ -1308,10 +1280,6 @@ namespace ObdaVel
             Console.WriteLine("receive new user info");
             int bufferSize = 1024;
             NetworkStream netStream = client.GetStream();
-
-
-            string ApplicationDir = AppDomain.CurrentDomain.BaseDirectory;
-
 
             byte[] data = Encoding.UTF8.GetBytes("Server returned your text: new userinfo received received");
 
@@ -1723,7 +1691,7 @@ namespace ObdaVel
             // The listener IP
             external_Link.ListenIP = System.Net.IPAddress.Parse("127.0.0.1");
             // The listener Port
-            external_Link.ListenPort = Convert.ToInt32("7700");
+            external_Link.ListenPort = 7700;
 
             try
             {
@@ -1832,7 +1800,7 @@ namespace ObdaVel
             String MyDeviceIP = Class_References.LoginIP;
             String address_user = Class_References.LoginUser;
             String address_pw = Class_References.LoginPW;
-            String port = Convert.ToString(Class_References.LoginPort);
+            String port = Class_References.LoginPort;
 
             struLogInfo.sDeviceAddress = MyDeviceIP;
             struLogInfo.sUserName = address_user;
@@ -1929,8 +1897,7 @@ namespace ObdaVel
         //This read the Access Control Reader Return Info
         private void ProcessCommAlarmACS(ref CHCNetSDK.NET_DVR_ALARMER pAlarmer, IntPtr pAlarmInfo, uint dwBufLen, IntPtr pUser)
         {
-            CHCNetSDK.NET_DVR_ACS_ALARM_INFO struAcsAlarmInfo = new CHCNetSDK.NET_DVR_ACS_ALARM_INFO();
-            struAcsAlarmInfo = (CHCNetSDK.NET_DVR_ACS_ALARM_INFO)Marshal.PtrToStructure(pAlarmInfo, typeof(CHCNetSDK.NET_DVR_ACS_ALARM_INFO));
+            CHCNetSDK.NET_DVR_ACS_ALARM_INFO struAcsAlarmInfo = (CHCNetSDK.NET_DVR_ACS_ALARM_INFO)Marshal.PtrToStructure(pAlarmInfo, typeof(CHCNetSDK.NET_DVR_ACS_ALARM_INFO));
 
             CHCNetSDK.NET_DVR_LOG_V30 struAlarm = new CHCNetSDK.NET_DVR_LOG_V30();
             struAlarm.dwMajorType = struAcsAlarmInfo.dwMajor;
@@ -1954,8 +1921,7 @@ namespace ObdaVel
             }
             string strMajor = new string(MajorStr).TrimEnd('\0');
 
-            string outputMessage = null;
-            outputMessage = strMajor;
+            string outputMessage = strMajor;
 
             string strName = System.Text.Encoding.UTF8.GetString(struAcsAlarmInfo.sNetUser).TrimEnd('\0');
             for (int i = 0; i < struAcsAlarmInfo.sNetUser.Length; i++)
@@ -2013,7 +1979,6 @@ namespace ObdaVel
             //Picture read
             if (struAcsAlarmInfo.dwPicDataLen != 0)
             {
-                path = null;
                 System.Random ran = new System.Random((int)DateTime.Now.Ticks);
                 path = string.Format("C:/Picture/ACS_LocalTime{0}_{1}.bmp", strMajor, ran.Next());
 

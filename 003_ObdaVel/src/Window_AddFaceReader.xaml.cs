@@ -86,7 +86,6 @@ namespace ObdaVel
       foreach (DataRow loop in TBL_AccessDB.Rows)
       {
         List<Class_AppOptions> options = new List<Class_AppOptions>();
-        options.Clear();
 
         string reader_name = loop[1].ToString();
         string reader_reference = loop[0].ToString();
@@ -342,9 +341,6 @@ namespace ObdaVel
           DataRow[] resultsAccessDB = TBL_AccessBIO.Select("READER = " + rows[0].Reference);
           if (resultsAccessDB.Length != 0)
           {
-            DataRow rw = resultsAccessDB[0];
-
-
             // OleDb parameters are positional, so the AddWithValue calls must follow the order of
             // the ? marks.
             string saveSql = "UPDATE FP_READER SET [NAME] = ?"
@@ -399,8 +395,6 @@ namespace ObdaVel
         DataRow[] resultsAccessDB = TBL_AccessBIO.Select("READER = " + rows[0].Reference);
         if (resultsAccessDB.Length != 0)
         {
-          DataRow rw = resultsAccessDB[0];
-
           string saveSql = "UPDATE FP_READER SET [NAME] = ?"
             + ",[IP_ADDR] = ?"
             + ",[TYPE] = " + Class_References.BioType_Loaded.ToString()
