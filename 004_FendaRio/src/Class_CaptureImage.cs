@@ -23,7 +23,7 @@ namespace FendaRio
             if (m_lUserID < 0)
             {
                 string DVRIPAddress = Class_References.CurrentIP; // Device IP
-                Int16 DVRPortNumber = Int16.Parse("8000");//port
+                Int16 DVRPortNumber = 8000;//port
                 string DVRUserName = "admin"; //Username of device
                 string DVRPassword = Class_References.DevicePW; //Password for device
 
@@ -78,10 +78,10 @@ namespace FendaRio
             System.Console.WriteLine(CapDT);
 
             strSceneImagePath = "c:\\Seltalor3\\ImageCapture\\img_" + CapDT + ".jpg";
-            int isnew = Int16.Parse("1") ;
+            int isnew = 1;
             CHCNetSDK2.NET_DVR_JPEGPARA strPicPara = new CHCNetSDK2.NET_DVR_JPEGPARA();
             strPicPara.wPicQuality = 0;
-            strPicPara.wPicSize = (ushort)255;
+            strPicPara.wPicSize = 255;
                 if (!CHCNetSDK2.NET_DVR_CaptureJPEGPicture(Class_References.m_UserID, isnew, ref strPicPara, strSceneImagePath))
                 {
                     iLastErr = CHCNetSDK.NET_DVR_GetLastError();

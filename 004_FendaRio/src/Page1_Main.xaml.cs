@@ -151,7 +151,7 @@ namespace FendaRio
             Class_SW3Listner.evn_Update_TBL_SW3cardDB += Update_SW3cardDB;
             MainWindow.evn_Update_TBL_SW3cardDB += updateLocalTables;
             Window_User.Evn_UpdateUser += updateLocalTables;
-            MainWindow.evn_Update_UserInfo += updateLocalTables_2;
+            MainWindow.evn_Update_UserInfo += updateLocalAndLoadedTables;
             MainWindow.Evn_SerialNumbers_Access += Load_Serial_Access;
             MainWindow.Evn_SerialNumbers_SQL += Load_Serial_SQL;
             MainWindow.Evn_BioReaders_Access += Load_SW3FPDB_Access;
@@ -268,7 +268,7 @@ namespace FendaRio
 
                 foreach (DataRow readerrow in TBL_SW3fpDB.Rows)
                 {
-                    string IP = Convert.ToString(TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString());
+                    string IP = TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString();
                     bool isAvailable = await Class_PingHelper.IsIpAvailableAsync(IP);
                     if (isAvailable)
                     {
@@ -763,7 +763,7 @@ namespace FendaRio
             Console.WriteLine("Klaar Update local RAM");
         }
 
-        private void updateLocalTables_2()
+        private void updateLocalAndLoadedTables()
         {
             DataRow[] row = TBL_SW3cardDB.Select("REFERENCE = '" + Class_References.User_Xref + "'");
             if (row.Length != 0)
@@ -1105,7 +1105,7 @@ namespace FendaRio
             foreach (DataRow readerrow in TBL_SW3fpDB.Rows)
             {
                 Class_References.CurReaderRef = countrows;
-                Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString());
+                Class_References.CurrentIP = TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString();
               await Get_Reader_Info();
 
 
@@ -1301,9 +1301,9 @@ namespace FendaRio
         {
             int curRef = Class_References.CurReaderRef;
             if (curRef < 0) return;
-            txt_ReaderName.Text = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["NAME"].ToString());
+            txt_ReaderName.Text = TBL_SW3fpDB.Rows[curRef]["NAME"].ToString();
             Class_References.ReaderNo = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["REFERENCE"]);
-            Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString());
+            Class_References.CurrentIP = TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString();
             Class_References.SW3_Reader = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["READER"]);
 
             this.Cursor = Cursors.Wait;
@@ -1339,7 +1339,7 @@ namespace FendaRio
             foreach (DataRow dr in TBL_SW3fpDB.Rows)
             {
                 Class_References.CurReaderRef = countrows;
-                Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString());
+                Class_References.CurrentIP = TBL_SW3fpDB.Rows[countrows]["IP_ADDR"].ToString();
                 Login_Info();
                 DelSingelUser();
                 countrows++;
@@ -1582,7 +1582,7 @@ namespace FendaRio
             this.Dispatcher.Invoke(async () =>
             {
                 Class_References.ReaderNo = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["REFERENCE"]);
-                Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString());
+                Class_References.CurrentIP = TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString();
                 Class_References.SW3_Reader = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["READER"]);
                 Class_References.CurrentReaderName = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["NAME"]);
 
@@ -1662,7 +1662,7 @@ namespace FendaRio
                 Console.WriteLine("Current Reader Name: " + Class_References.CurrentReaderName);
 
                 Class_References.ReaderNo = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["REFERENCE"]);
-                Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString());
+                Class_References.CurrentIP = TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString();
                 Class_References.SW3_Reader = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["READER"]);
 
                 this.Cursor = Cursors.Wait;
@@ -1775,10 +1775,10 @@ namespace FendaRio
 
             this.Dispatcher.Invoke(() =>
             {
-                txt_ReaderName.Text = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["NAME"].ToString());
-                Class_References.CurrentReaderName = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["NAME"].ToString());
+                txt_ReaderName.Text = TBL_SW3fpDB.Rows[curRef]["NAME"].ToString();
+                Class_References.CurrentReaderName = TBL_SW3fpDB.Rows[curRef]["NAME"].ToString();
                 Class_References.ReaderNo = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["REFERENCE"]);
-                Class_References.CurrentIP = Convert.ToString(TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString());
+                Class_References.CurrentIP = TBL_SW3fpDB.Rows[curRef]["IP_ADDR"].ToString();
                 Class_References.SW3_Reader = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["READER"]);
                 Class_References.Reader_Type = Convert.ToInt32(TBL_SW3fpDB.Rows[curRef]["TYPE"]);
             }, System.Windows.Threading.DispatcherPriority.Background);
@@ -1915,7 +1915,7 @@ namespace FendaRio
 			string str_ip = Class_References.CurrentIP;
 			string str_name = Class_References.hik_login_name;
 			string str_pass = Class_References.hik_password;
-			string str_port = Convert.ToString(Class_References.hik_port);
+			string str_port = Class_References.hik_port;
 
 
 
