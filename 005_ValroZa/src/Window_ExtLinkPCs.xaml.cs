@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace ValroZa
 {
-    public partial class Window_1 : Window
+    public partial class Window_ExtLinkPCs : Window
     {
         OleDbConnection OLEConnection_AccessDB = new OleDbConnection();
         System.Data.DataTable TBL_AccessDB = new System.Data.DataTable();
@@ -18,7 +18,7 @@ namespace ValroZa
         OleDbDataAdapter Adapter_Check = new OleDbDataAdapter();
         OleDbCommandBuilder Builder_Check = new OleDbCommandBuilder();
 
-        public Window_1()
+        public Window_ExtLinkPCs()
         {
             InitializeComponent();
 
@@ -140,8 +140,8 @@ namespace ValroZa
 
             // The follow-up window opens after every ticked workstation has been processed,
             // whether or not any of them failed.
-            Window_2 win2 =  new Window_2();
-            win2.Show();
+            Window_TriggerReader triggerReaderWindow = new Window_TriggerReader();
+            triggerReaderWindow.Show();
         }
 
         public void Install_ExtLink()

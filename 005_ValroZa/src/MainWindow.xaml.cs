@@ -101,9 +101,9 @@ namespace ValroZa
             this.InitializeComponent();
 
             //Starts first page
-            Page_.Evn_Trigger_Page0 += new EventHandler(load_Page0);
-            Page_.Evn_Trigger_Close += new EventHandler(Close_Program);
-            Page_.Evn_Trigger_Page2 += new EventHandler(load_Page3);
+            Page_ConfigType.Evn_Trigger_Page0 += new EventHandler(load_Page0);
+            Page_ConfigType.Evn_Trigger_Close += new EventHandler(Close_Program);
+            Page_ConfigType.Evn_Trigger_Page3 += new EventHandler(load_Page3);
 
             //call page0 events
             Page0.Evn_Create_Shortcut += new EventHandler(CreateShortcut);
@@ -125,9 +125,9 @@ namespace ValroZa
 
             Page3.Evn_Trigger_Close += new EventHandler(Close_Program);
 
-            // Page_ is the first page shown; every later page change comes through the handlers
-            // wired above.
-            PageFrame.Content = new Page_();
+            // Page_ConfigType is the first page shown; every later page change comes through the
+            // handlers wired above.
+            PageFrame.Content = new Page_ConfigType();
 
         }
 
@@ -701,7 +701,7 @@ namespace ValroZa
 
         private void CreateShortcut(object sender, EventArgs e)
         {
-            object shDesktop = (object)"Desktop";
+            object shDesktop = "Desktop";
             WshShell shell = new WshShell();
             // The shortcut goes to the current user's desktop; Save overwrites any earlier file
             // with the same name, so both events can call this repeatedly.

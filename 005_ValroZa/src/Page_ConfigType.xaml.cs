@@ -6,20 +6,20 @@ using System.Windows.Controls;
 namespace ValroZa
 {
     /// <summary>
-    /// Interaction logic for Page_.xaml
+    /// Interaction logic for Page_ConfigType.xaml
     /// </summary>
-    public partial class Page_ : System.Windows.Controls.Page
+    public partial class Page_ConfigType : System.Windows.Controls.Page
     {
 
         public static event EventHandler Evn_Trigger_Page0;
         public static event EventHandler Evn_Trigger_Close;
-        public static event EventHandler Evn_Trigger_Page2;
+        public static event EventHandler Evn_Trigger_Page3;
 
         /// <summary>
         /// Server is the starting choice, so Config_Type always holds a value before Next is
         /// pressed.
         /// </summary>
-        public Page_()
+        public Page_ConfigType()
         {
             InitializeComponent();
             chk_Server.IsChecked = true;
@@ -62,10 +62,10 @@ namespace ValroZa
         {
             if (Class_References.Config_Type == "server")
             {
-                                // A missing shortcut or a failed copy is ignored, and the wizard
-                                // moves on either way. The copy overwrites any existing desktop
-                                // shortcut.
-                                try
+                // A missing shortcut or a failed copy is ignored, and the wizard
+                // moves on either way. The copy overwrites any existing desktop
+                // shortcut.
+                try
                 {
                     string path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) +
                         @"\ObdaVel.lnk";
@@ -83,8 +83,8 @@ namespace ValroZa
             else
             {
                 // The client path goes on to the client-computer list, which is raised through the
-                // Page2 trigger.
-                Evn_Trigger_Page2.Invoke(this, EventArgs.Empty);
+                // Page3 trigger.
+                Evn_Trigger_Page3.Invoke(this, EventArgs.Empty);
             }
         }
 

@@ -10,11 +10,11 @@ namespace ValroZa
     using System.Windows.Documents;
 
     /// <summary>
-    /// Interaction logic for Window_2.xaml
+    /// Interaction logic for Window_TriggerReader.xaml
     /// </summary>
 
 
-    public partial class Window_2 : Window
+    public partial class Window_TriggerReader : Window
     {
         /// <summary>
         /// These four fields are shared and replaced by every step, so each step must finish with
@@ -25,7 +25,7 @@ namespace ValroZa
         OleDbDataAdapter Adapter_AccessDB = new OleDbDataAdapter();
         OleDbCommandBuilder Builder_AccessDB = new OleDbCommandBuilder();
 
-        public Window_2()
+        public Window_TriggerReader()
         {
             InitializeComponent();
             Load_AccessDB();
