@@ -273,16 +273,16 @@ namespace ValroZa
                     if (Convert.ToInt32(Row["REFERENCE"]) == 47)
                     {
 
-                        Row[1] = Convert.ToString("Face Add - Hikvision");
-                        Row[2] = Convert.ToString("Face Add - Hikvision");
+                        Row[1] = "Face Add - Hikvision";
+                        Row[2] = "Face Add - Hikvision";
                     }
 
                     // 48	Face Remove - Hikvision
                     if (Convert.ToInt32(Row["REFERENCE"]) == 48)
                     {
 
-                        Row[1] = Convert.ToString("Face Remove - Hikvision");
-                        Row[2] = Convert.ToString("Face Remove - Hikvision");
+                        Row[1] = "Face Remove - Hikvision";
+                        Row[2] = "Face Remove - Hikvision";
                     }
 
                 }
@@ -391,16 +391,16 @@ namespace ValroZa
                         if (Convert.ToInt32(Row["REFERENCE"]) == 47)
                         {
 
-                            Row[1] = Convert.ToString("Face Add - Hikvision");
-                            Row[2] = Convert.ToString("Face Add - Hikvision");
+                            Row[1] = "Face Add - Hikvision";
+                            Row[2] = "Face Add - Hikvision";
                         }
 
                         // 48	Face Remove - Hikvision
                         if (Convert.ToInt32(Row["REFERENCE"]) == 48)
                         {
 
-                            Row[1] = Convert.ToString("Face Remove - Hikvision");
-                            Row[2] = Convert.ToString("Face Remove - Hikvision");
+                            Row[1] = "Face Remove - Hikvision";
+                            Row[2] = "Face Remove - Hikvision";
                         }
 
                     }

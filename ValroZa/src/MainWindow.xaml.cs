@@ -224,14 +224,14 @@ namespace ValroZa
                     if (Convert.ToInt32(Row["REFERENCE"]) == 47)
                     {
                         // Both the local text and the English text get the same label.
-                        Row[1] = Convert.ToString("Face Add - Hikvision");
-                        Row[2] = Convert.ToString("Face Add - Hikvision");
+                        Row[1] = "Face Add - Hikvision";
+                        Row[2] = "Face Add - Hikvision";
 
                     }
                     if (Convert.ToInt32(Row["REFERENCE"]) == 48)
                     {
-                        Row[1] = Convert.ToString("Face Remove - Hikvision");
-                        Row[2] = Convert.ToString("Face Remove - Hikvision");
+                        Row[1] = "Face Remove - Hikvision";
+                        Row[2] = "Face Remove - Hikvision";
                     }
 
                 }
@@ -346,14 +346,14 @@ namespace ValroZa
                     {
                         if (Convert.ToInt32(Row["REFERENCE"]) == 47)
                         {
-                            Row[1] = Convert.ToString("Face Add - Hikvision");
-                            Row[2] = Convert.ToString("Face Add - Hikvision");
+                            Row[1] = "Face Add - Hikvision";
+                            Row[2] = "Face Add - Hikvision";
                             
                         }
                         if (Convert.ToInt32(Row["REFERENCE"]) == 48)
                         {
-                            Row[1] = Convert.ToString("Face Remove - Hikvision");
-                            Row[2] = Convert.ToString("Face Remove - Hikvision");
+                            Row[1] = "Face Remove - Hikvision";
+                            Row[2] = "Face Remove - Hikvision";
                         }
                         
                     }
