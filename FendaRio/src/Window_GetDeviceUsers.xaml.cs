@@ -155,25 +155,23 @@ namespace FendaRio
                     {
                         // An employeeNo line starts a new user record. The value is taken after
                         // the first colon, so a value that itself holds a colon is cut short.
-                        if (line.ToString().Contains(EmployeeNo))
+                        if (line.Contains(EmployeeNo))
                         {
                             MyUser = new List<string> { "", "", "No", "No" };
                             Users.Add(MyUser);
                             line = Regex.Replace(line, @"[^\x20-\x7F]", ""); // keep only printable ASCII characters
-                            var oldValue = line;
-                            var newValue = oldValue.Replace("\"", "");
-                            var spliterfile = newValue.Split(':');
-                            MyUser[0] = spliterfile[1].Replace(",", "");
+                            var newValue = line.Replace("\"", "");
+                            var keyValue = newValue.Split(':');
+                            MyUser[0] = keyValue[1].Replace(",", "");
                         }
-                        else if (MyUser != null && line.ToString().Contains(FaceCount)) //End of user
+                        else if (MyUser != null && line.Contains(FaceCount)) //End of user
                         {
                             line = Regex.Replace(line, @"[^\x20-\x7F]", ""); 
-                            var oldValue = line;
-                            var newValue = oldValue.Replace("\"", "");
-                            var spliterfile = newValue.Split(':');
+                            var newValue = line.Replace("\"", "");
+                            var keyValue = newValue.Split(':');
                             // Any count that contains the digit 1 counts as Yes; for example 10 or
                             // 21 do as well, but 2 gives No.
-                            if (spliterfile[1].Contains("1"))
+                            if (keyValue[1].Contains("1"))
                             {
                                 MyUser[3] = "Yes";
                             }
@@ -182,19 +180,18 @@ namespace FendaRio
                         else if (MyUser != null)
                         {
                             // Only the keys name and numOfCard themselves fill their fields.
-                            if (line.ToString().Contains("name") || line.ToString().Contains("numOfCard"))
+                            if (line.Contains("name") || line.Contains("numOfCard"))
                             {
                                 line = Regex.Replace(line, @"[^\x20-\x7F]", ""); // keep only printable ASCII characters
-                                var oldValue = line;
-                                var newValue = oldValue.Replace("\"", "");
-                                var spliterfile = newValue.Split(':');
-                                if (spliterfile[0].Trim() == "name")
+                                var newValue = line.Replace("\"", "");
+                                var keyValue = newValue.Split(':');
+                                if (keyValue[0].Trim() == "name")
                                 {
-                                    MyUser[1] = spliterfile[1].Replace(",", "");
+                                    MyUser[1] = keyValue[1].Replace(",", "");
                                 }
-                                else if (spliterfile[0].Trim() == "numOfCard")
+                                else if (keyValue[0].Trim() == "numOfCard")
                                 {
-                                    if (spliterfile[1].Contains("1")) //numOfCard
+                                    if (keyValue[1].Contains("1")) //numOfCard
                                     {
                                         MyUser[2] = "Yes";
                                     }
